@@ -1,0 +1,75 @@
+using System;
+
+namespace XNA_Car_Game
+{
+    public class ReplayMod:GameMode
+    {
+        Car_Engine.EngineMain Engine;
+        GUI.GUI GUI;
+        public event EventHandler BackEvent;
+        public Car_Engine.Challenge Challenge;
+        GUI.Lable ReplaySpeedLable;
+        public ReplayMod(Car_Engine.EngineMain _Engine, GUI.GUI _GUI,Car_Engine.Challenge _Challenge)
+        {
+            Engine = _Engine;
+            GUI = _GUI;
+            Challenge = _Challenge;
+            CreateGUI();
+            LoadGameScene();
+        }
+        void CreateGUI()
+        {
+            GUI.Reset();
+
+            GUI.Button ExitButton = new GUI.Button();
+            ExitButton.Text = "Back";
+            ExitButton.Lable.Color = Microsoft.Xna.Framework.Color.Black;
+            ExitButton.Color = Microsoft.Xna.Framework.Color.White * 0.3f;
+            ExitButton.Rectangle.Position = new Microsoft.Xna.Framework.Vector2(0);
+            ExitButton.Rectangle.Size = new Microsoft.Xna.Framework.Vector2(0.200f, 0.1236f);
+            ExitButton.Rectangle.X.Type = global::GUI.GUIValueTypes.BeforeEnd;            
+            ExitButton.ClickLeftEvent += (GUI.GUIElement _E) =>
+            {
+                if (BackEvent != null)
+                {
+                    BackEvent(ExitButton, null);
+                }
+            };
+            GUI.MainElement.Add(ExitButton);
+
+            GUI.ScrollBar RelaySpeedSB = new GUI.ScrollBar();
+            RelaySpeedSB.Rectangle.Position = new Microsoft.Xna.Framework.Vector2(0.95f, 0.1236f);
+            RelaySpeedSB.Rectangle.Size = new Microsoft.Xna.Framework.Vector2(0.05f,0.8764f);
+            RelaySpeedSB.ValueChangeEvent += ReplaySpeedChange;
+            RelaySpeedSB.Mover.Moveble = false;
+            RelaySpeedSB.Resizer.Resizeble = false;
+            GUI.MainElement.Add(RelaySpeedSB);
+
+            GUI.Lable ReplaySpeedL = new GUI.Lable();
+            ReplaySpeedL.Rectangle.X.Type = global::GUI.GUIValueTypes.BeforeStart;
+            ReplaySpeedL.Rectangle.Y.Type = global::GUI.GUIValueTypes.BeforeEnd;
+            ReplaySpeedL.Rectangle.StickHorizontal = RelaySpeedSB;
+            GUI.MainElement.Add(ReplaySpeedL);
+            ReplaySpeedLable = ReplaySpeedL;
+        }
+        private void ReplaySpeedChange(GUI.ScrollBar _SB, float _Value)
+        {
+            _Value = 1- _Value;
+            _Value *= 2f;
+            if (_Value > 1) {
+                _Value = (_Value - 1) * 10+1;
+            }
+            if (_Value < 0.1f) {
+                _Value = 0.1f;
+            }
+            Engine.ReplaySpeed = _Value;
+            ReplaySpeedLable.Text = _Value+"x";
+        }
+        void LoadGameScene()
+        {
+            Engine.DrawMiniMap = true;
+            Engine.DrawCarSpeedTime = true;
+
+        }
+    }
+}
