@@ -1,17 +1,10 @@
-using Android.Runtime;
-using Microsoft.Xna.Framework.Storage;
 using System.Collections.Generic;
-using Android.Util;
-using Bundle = Android.OS.Bundle;
-using Java.Lang;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Java.Interop;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,17 +1,17 @@
-using Android.Util;
-using Bundle = Android.OS.Bundle;
-using Java.Lang;
-using Microsoft.Xna.Framework.GamerServices;
+using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Java.Interop;
 
 namespace Car_Engine
 {
+    public enum CameraMod { Race, CarRotation, TrackLook, Replay }
+
+    public enum RaceCameraMod { Outside, Hood }
+
     /// <summary>
     /// Класс, камера
     /// </summary>

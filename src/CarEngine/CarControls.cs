@@ -4,10 +4,15 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 
-using Microsoft.Devices.Sensors;
+using MonoGame.Framework.Devices.Sensors;
 
 namespace Car_Engine
 {
+    /// <summary>
+    /// Способ управления, в порядке экрана настроек
+    /// </summary>
+    public enum ControlsMetod { Accelerometer, Digital, Analog }
+
     public class CarControls
     {
         public Rectangle GasRec;

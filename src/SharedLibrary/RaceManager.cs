@@ -1,5 +1,13 @@
 namespace Car_Engine
 {
+    /// <summary>
+    /// Значения RaceManager.State
+    /// </summary>
+    public static class RaceState
+    {
+        public const int Finished = 2;
+    }
+
     public class RaceManager
     {
         public EngineMain Engine;

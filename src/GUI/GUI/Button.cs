@@ -102,7 +102,7 @@ namespace GUI
             }
             else
             {
-                _OutBytes.Add(FileHalper.StringToBytes(Text));
+                _OutBytes.Add(Data_Helper.DataHalper.StringToBytes(Text));
             }
             _OutBytes.AddRange(base.Save());
 
@@ -120,7 +120,7 @@ namespace GUI
             }
             else
             {
-                Text = FileHalper.BytesToString(_Data[_CurentIndex]);
+                Text = Data_Helper.DataHalper.BytesToString(_Data[_CurentIndex]);
             }
             _CurentIndex++;
 

@@ -25,7 +25,7 @@ namespace GUI
 
             _OutBytes.Add(BitConverter.GetBytes(3));
 
-            _OutBytes.Add(FileHalper.StructToArray(Color));
+            _OutBytes.Add(Data_Helper.DataHalper.StructToArray(Color));
 
             _OutBytes.AddRange(base.Save());
 
@@ -37,7 +37,7 @@ namespace GUI
             int _CurentIndex = _Start;
             _CurentIndex++;
 
-            Color = (Color)FileHalper.ArrayToStruct(_Data[_CurentIndex], typeof(Color));
+            Color = (Color)Data_Helper.DataHalper.ArrayToStruct(_Data[_CurentIndex], typeof(Color));
             _CurentIndex++;
 
             _CurentIndex = base.Load(_Data, _CurentIndex);

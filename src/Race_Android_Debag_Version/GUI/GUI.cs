@@ -171,11 +171,11 @@ public class GUI {
         if (MainElement == null) {
             return null;
         }
-        return FileHalper.ArrayFromListArray(MainElement.Save());
+        return Data_Helper.DataHalper.ArrayFromListArray(MainElement.Save());
     }
     /* загрузить из данных*/
     public void Load(byte[] _Data) {
-        List<byte[]> _ListData = FileHalper.ListArrayFromArray(_Data);
+        List<byte[]> _ListData = Data_Helper.DataHalper.ListArrayFromArray(_Data);
 
         int pos = 0;
         MainElement = GUIElement.Load(_ListData, ref pos);

@@ -452,7 +452,7 @@ namespace GUI
             List<byte[]> _Datas = new List<byte[]>();
             _Datas.Add(BitConverter.GetBytes(0)); //TypeID
             if (Name == null) _Datas.Add(new byte[0]);
-            else _Datas.Add(FileHalper.StringToBytes(Name));
+            else _Datas.Add(Data_Helper.DataHalper.StringToBytes(Name));
             _Datas.AddRange(Rectangle.Save());
 
             if (StickHorizontalElement == null) _Datas.Add(new byte[0]);
@@ -476,7 +476,7 @@ namespace GUI
             int I = _Start;
             I++; //TypeID
             if (_Data[I].Length == 0) Name = null;
-            else Name = FileHalper.BytesToString(_Data[I]);
+            else Name = Data_Helper.DataHalper.BytesToString(_Data[I]);
             I++;
             Rectangle.Load(_Data, ref I);
 

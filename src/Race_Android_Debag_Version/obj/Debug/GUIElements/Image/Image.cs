@@ -6,6 +6,21 @@ namespace GUI
     public class ImageFrame : Frame2
     {
         public Image[,] Images;
+
+        public ImageFrame() : this(new Image[3, 3]) { }
+
+        ImageFrame(Image[,] _Images) : base(CreateImages(_Images))
+        {
+            Images = _Images;
+        }
+
+        static Image[,] CreateImages(Image[,] _Images)
+        {
+            for (int x = 0; x < 3; x++)
+                for (int y = 0; y < 3; y++)
+                    _Images[x, y] = new Image() { PhysicalThis = false };
+            return _Images;
+        }
         Texture2D Texture_;
         public Texture2D Texture
         {
