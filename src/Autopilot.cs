@@ -120,9 +120,9 @@ namespace Car_Engine
         /// </summary>
         const int PointsPerCheckpoint = 10;
         /// <summary>
-        /// На таком расстоянии точка считается пройденной
+        /// Ближе этого расстояния точка считается пройденной
         /// </summary>
-        const float ReachDistance = 6;
+        const float ReachDistance = 20;
 
         public List<AutopilotMovePoint> Points = new List<AutopilotMovePoint>();
         public List<AutopilotMovePoint2> Points2 = new List<AutopilotMovePoint2>();
@@ -159,19 +159,26 @@ namespace Car_Engine
                 return;
 
             CarPhysics Physics = _Car.Physics;
-            for (int i = 0; i < Points2.Count && Vector2.Distance(Physics.Position2D, Points2[CurrentPoint % Points2.Count].GetFullPos()) < ReachDistance; i++)
-                CurrentPoint++;
+            Vector2 Direction = new Vector2(Physics.CarDirection.X, Physics.CarDirection.Y);
+            // пройденные точки: близкие и оставшиеся позади
+            for (int i = 0; i < Points2.Count; i++, CurrentPoint = (CurrentPoint + 1) % Points2.Count)
+            {
+                Vector2 Ahead = Points2[CurrentPoint % Points2.Count].GetFullPos() - Physics.Position2D;
+                if (Ahead.Length() >= ReachDistance && Vector2.Dot(Direction, Ahead) > 0)
+                    break;
+            }
             CurrentPoint %= Points2.Count;
 
             AutopilotMovePoint2 Point = Points2[CurrentPoint];
             Vector2 To = Point.GetFullPos() - Physics.Position2D;
-            Vector2 Direction = new Vector2(Physics.CarDirection.X, Physics.CarDirection.Y);
             float Angle = (float)Math.Atan2(Direction.X * To.Y - Direction.Y * To.X, Vector2.Dot(Direction, To));
             Physics.WheelsAngle = MathHelper.Clamp(Angle, -1, 1);
 
+            // на крутом повороте скорость ниже
             float Speed = Physics.Velocity.Length();
-            Physics.Gas = Speed < Point.TargetVelocity ? 1 : 0;
-            Physics.Brake = Speed > Point.TargetVelocity * 1.2f ? 1 : 0;
+            float Velocity = Point.TargetVelocity * (1 - Math.Min(Math.Abs(Angle), 0.5f));
+            Physics.Gas = Speed < Velocity ? 1 : 0;
+            Physics.Brake = Speed > Velocity * 1.2f ? 1 : 0;
         }
 
         /// <summary>
