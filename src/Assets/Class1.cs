@@ -573,7 +573,7 @@ namespace XNA_Car_Game
 
         private void Activate(Object s, EventArgs e)
         {
-            NeedReloadMap = true;
+            Reloadind = true;
         }
 
         /// <summary>

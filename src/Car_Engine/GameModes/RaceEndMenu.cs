@@ -157,6 +157,7 @@ namespace XNA_Car_Game
             {
                 if (ReplayEvent != null) ReplayEvent(button, null);
             };
+            GUI.MainElement.Add(button);
 
             button = new Button();
             button.Rectangle.Position = new Vector2(0.75f, 0);
