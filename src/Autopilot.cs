@@ -161,13 +161,13 @@ namespace Car_Engine
             CarPhysics Physics = _Car.Physics;
             Vector2 Direction = new Vector2(Physics.CarDirection.X, Physics.CarDirection.Y);
             // пройденные точки: близкие и оставшиеся позади
+            CurrentPoint %= Points2.Count;
             for (int i = 0; i < Points2.Count; i++, CurrentPoint = (CurrentPoint + 1) % Points2.Count)
             {
-                Vector2 Ahead = Points2[CurrentPoint % Points2.Count].GetFullPos() - Physics.Position2D;
+                Vector2 Ahead = Points2[CurrentPoint].GetFullPos() - Physics.Position2D;
                 if (Ahead.Length() >= ReachDistance && Vector2.Dot(Direction, Ahead) > 0)
                     break;
             }
-            CurrentPoint %= Points2.Count;
 
             AutopilotMovePoint2 Point = Points2[CurrentPoint];
             Vector2 To = Point.GetFullPos() - Physics.Position2D;
