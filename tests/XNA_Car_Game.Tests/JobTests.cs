@@ -167,6 +167,19 @@ public class JobTests
         Assert.Equal(Medal, Saved.TotalPrizes());
     }
 
+    /// <summary>Physics steps the replay runs in ten frames of 1/20 s each</summary>
+    static int ReplaySteps(EngineMain e)
+    {
+        int Steps = 0;
+        for (int i = 0; i < 10; i++)
+        {
+            e.GameTime = DateTime.Now.Ticks - TimeSpan.TicksPerSecond / 20;
+            e.Update();
+            Steps += Play.Get<int>(e, "UpdateCounter");
+        }
+        return Steps;
+    }
+
     [Fact]
     public void RaceEndReplaysTheRaceAtTheSpeedOfTheBarAndBackReturns()
     {
@@ -175,6 +188,7 @@ public class JobTests
         Assert.IsType<ReplayMod>(g.Mode());
         Assert.True(g.Engine().RaceManager.Car.FromReplay);
 
+        int AtOne = ReplaySteps(g.Engine());
         ScrollBar Bar = g.Elements().OfType<ScrollBar>().Single();
         Rectangle r = Bar.Rec;
         GUI.GUI gui = g.Gui();
@@ -183,6 +197,11 @@ public class JobTests
         gui.Update(0.01f, Play.Mouse(new Point(r.Center.X, r.Y + r.Height / 10), ButtonState.Pressed));
         Assert.Equal(0.1f, Bar.Value, 2);
         Assert.Equal(9f, g.Engine().ReplaySpeed, 1);
+        Assert.InRange(ReplaySteps(g.Engine()), 6 * AtOne, 12 * AtOne);
+
+        gui.Update(0.01f, Play.Mouse(new Point(r.Center.X, r.Bottom - 1), ButtonState.Pressed));
+        Assert.Equal(0.1f, g.Engine().ReplaySpeed, 2);
+        Assert.InRange(ReplaySteps(g.Engine()), 1, AtOne / 5);
 
         g.Click("Back");
         Assert.IsType<RaceEndMenu>(g.Mode());

@@ -69,6 +69,7 @@ namespace XNA_Car_Game
         {
             Engine.DrawMiniMap = true;
             Engine.DrawCarSpeedTime = true;
+            Engine.UpdateFromReplay = true;
 
         }
     }
