@@ -173,8 +173,7 @@ public class JobTests
         int Steps = 0;
         for (int i = 0; i < 10; i++)
         {
-            e.GameTime = DateTime.Now.Ticks - TimeSpan.TicksPerSecond / 20;
-            e.Update();
+            e.Frame();
             Steps += Play.Get<int>(e, "UpdateCounter");
         }
         return Steps;

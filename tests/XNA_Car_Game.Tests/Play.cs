@@ -94,9 +94,15 @@ static class Play
         for (int i = 0; i < 8000 && e.RaceManager.State != RaceState.Finished; i++)
         {
             a.Update2(e.RaceManager.Car, e.Track);
-            e.GameTime = DateTime.Now.Ticks - TimeSpan.TicksPerSecond / 20;
-            e.Update();
+            e.Frame();
         }
         g.RunOneFrame();
+    }
+
+    /// <summary>One engine update that catches up 1/20 s of real time</summary>
+    public static void Frame(this EngineMain e)
+    {
+        e.GameTime = DateTime.Now.Ticks - TimeSpan.TicksPerSecond / 20;
+        e.Update();
     }
 }
