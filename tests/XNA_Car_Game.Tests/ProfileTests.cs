@@ -1,4 +1,6 @@
 using System.IO;
+using Microsoft.Xna.Framework;
+using Data_Helper;
 using XNA_Car_Game;
 using Xunit;
 
@@ -28,5 +30,22 @@ public class ProfileTests
         Assert.Equal(new[] { 3, 0, 2 }, Loaded.Prizes);
         Assert.Equal(5, Loaded.TotalPrizes());
         Assert.Equal(4, Loaded.DefaultSelectCar);
+    }
+
+    [Fact]
+    public void AParamFileReadsBackStructsAndValuesWithEqualsSigns()
+    {
+        string Path_ = Path.Combine(Play.Saves, "params.rgo");
+        ParamFile p = new ParamFile();
+        p.AddParam("Text", "a=b");
+        p.AddParam("Color", Color.Red);
+        p.AddParam("Position", new Vector3(1, 2, 3));
+        Assert.Equal(new Vector3(1, 2, 3), p.GetParam("Position", typeof(Vector3)));
+        p.Save(Path_);
+
+        ParamFile Loaded = new ParamFile(Path_);
+        Assert.Equal("a=b", Loaded.GetParamString("Text"));
+        Assert.Equal(Color.Red, Loaded.GetParam("Color", typeof(Color)));
+        Assert.Equal(new Vector3(1, 2, 3), Loaded.GetParam("Position", typeof(Vector3)));
     }
 }

@@ -26,8 +26,9 @@ namespace Data_Helper
         public static byte[] Decrypt(byte[] data, string password)
         {
             CryptoStream cs = InternalDecrypt(data, password);
-            StreamReader sr = new StreamReader(cs);
-            return DataHalper.StringToBytes(sr.ReadToEnd());
+            MemoryStream ms = new MemoryStream();
+            cs.CopyTo(ms);
+            return ms.ToArray();
         }
 
         public static string Decrypt(string data, string password)

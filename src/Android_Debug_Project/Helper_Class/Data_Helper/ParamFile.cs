@@ -96,7 +96,7 @@ namespace Data_Helper
 
         public object GetParamStruct(string _Param, Type _Type)
         {
-            byte[] _B = Convert.FromBase64String(Params[_Param] + "=");
+            byte[] _B = Convert.FromBase64String(Params[_Param]);
 
 
             return DataHalper.ArrayToStruct(_B, _Type);
@@ -209,7 +209,7 @@ namespace Data_Helper
             string[] _Lines = File.ReadAllLines(FilePath);
             for (int i = 0; i < _Lines.Length; i++)
             {
-                string[] _Str = _Lines[i].Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] _Str = _Lines[i].Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (_Str.Length == 2)
                     Params.Add(_Str[0], _Str[1]);
             }
@@ -222,7 +222,7 @@ namespace Data_Helper
 
             for (int i = 0; i < _Lines.Length; i++)
             {
-                string[] _Str = _Lines[i].Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] _Str = _Lines[i].Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (_Str.Length == 2)
                     Params.Add(_Str[0], _Str[1]);
             }
