@@ -169,7 +169,7 @@ namespace Car_Engine
                                         Draw(_Engine, spriteFont);
                                         }
                                     }
-                                while (_Engine.RaceManager.Car.State.RaceTime - rs.Time + c_state > best_time * 1.3f);
+                                while (_Engine.RaceManager.Car.State.RaceTime - rs.Time + c_state > best_time * 1.3f && ++plato < plato_max * 2);
                                 }
                             else
                                 {
@@ -355,7 +355,7 @@ namespace Car_Engine
             _BasicEffect.VertexColorEnabled = true;
             _BasicEffect.LightingEnabled = false;
             _BasicEffect.CurrentTechnique.Passes[0].Apply();
-            GraphicsDevice.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.LineList, v, 0, v.Length / 2);
+            _GraphicsDevice.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.LineList, v, 0, v.Length / 2);
             _BasicEffect.VertexColorEnabled = false;
             }
         }

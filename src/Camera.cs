@@ -133,7 +133,7 @@ namespace Car_Engine
                                         {
                                         l = 0.03f;
                                         }
-                                    acc.Normalize();
+                                    if (l > 0) acc.Normalize();
                                     CameraPos = acc * l + cameraPos;
                                     CameraLook = CameraPos+Engine.LookAtCar.Physics.CarDirection;
                                     }

@@ -255,7 +255,6 @@ namespace Car_Engine
         }
         private Car LoadCarFromReplay(int _N, byte[] _Replay)
         {
-            System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Lowest;
             Car NewCar = null;
 
             lock (FreeCarsPool)
@@ -276,7 +275,10 @@ namespace Car_Engine
                 NewCar.State.Load(_Replay);
                 if (NewCar.State.CarStates == null || NewCar.State.ReplayStateCount <= 0)
                 {
-                    FreeCarsPool[_N].FreeObject(NewCar);
+                    lock (FreeCarsPool)
+                    {
+                        FreeCarsPool[_N].FreeObject(NewCar);
+                    }
                     return null;
                 }
 
@@ -288,6 +290,11 @@ namespace Car_Engine
             catch
             {
                 // Если что то пошло не так, мы ничему не удивимся и картверить это не будем
+                lock (FreeCarsPool)
+                {
+                    FreeCarsPool[_N].FreeObject(NewCar);
+                }
+                return null;
             }
             return NewCar;
         }

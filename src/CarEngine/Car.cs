@@ -204,6 +204,7 @@ namespace Car_Engine
                 Wheel It = new Wheel();
                 Data.ApplyToWheel(It);
                 Physics.Elements.Add(It);
+                Physics.UpdateCarParams();
             }
         }
 

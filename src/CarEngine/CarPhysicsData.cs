@@ -33,8 +33,6 @@ namespace Car_Engine
             _Car.AirResistance = AirResistance;
             _Car.AirDownForce = AirDownForce;
             _Car.EnginePower = EnginePower;
-
-            _Car.AirResistance = 1;
         }
 
         public byte[] Save()

@@ -54,6 +54,9 @@ namespace Car_Engine
                 float m1m3 = Vector2.Dot(m1, m3);
                 float m2m3 = Vector2.Dot(m2, m3);
                 float m1m2 = Vector2.Dot(m1, m2);
+                m1m3 = Math.Max(Math.Min(m1m3, 1), -1);
+                m2m3 = Math.Max(Math.Min(m2m3, 1), -1);
+                m1m2 = Math.Max(Math.Min(m1m2, 1), -1);
                 float c1 = (float)Math.Acos(m1m3);
                 float c2 = (float)Math.Acos(m2m3);
                 float c3 = (float)Math.Acos(m1m2);

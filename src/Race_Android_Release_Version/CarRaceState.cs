@@ -130,6 +130,11 @@ namespace Car_Engine
 
                 if (NoLaps == true)
                 {
+                    if (Checkpoint == -1)
+                    {
+                        Checkpoint = _Track.Checkpoints.Count - 1;
+                    }
+
                     if (Checkpoint == _Track.Checkpoints.Count)
                     {
                         Checkpoint = 0;

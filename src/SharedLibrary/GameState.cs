@@ -74,6 +74,7 @@ namespace Car_Engine
                 {
                     MapTimes.Add((MapTime)StructManager.ArrayToStruct(_ListData[3 + i], typeof(MapTime)));
                 }
+                CarOpen.Clear();
                 CarOpen.AddRange(_ListData[3 + MapTimesCount]);
                 ChallengeOpen = BitConverter.ToInt32(_ListData[4 + MapTimesCount], 0);
 

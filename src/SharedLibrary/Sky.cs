@@ -39,10 +39,10 @@ namespace Car_Engine
 
             SpriteBatch.Begin();
 
-            SpriteBatch.Draw(Gradient, new Rectangle(0,(int)Math.Min(_View.Forward.Z*GraphicsDevice.PresentationParameters.BackBufferHeight,0)+GraphicsDevice.Viewport.Height-GraphicsDevice.PresentationParameters.BackBufferHeight,GraphicsDevice.PresentationParameters.BackBufferWidth ,GraphicsDevice.PresentationParameters.BackBufferHeight), new Rectangle(0, 0, Sun.Width, Sun.Height), Color.White);
+            SpriteBatch.Draw(Gradient, new Rectangle(0,(int)Math.Min(_View.Forward.Z*GraphicsDevice.PresentationParameters.BackBufferHeight,0)+GraphicsDevice.Viewport.Height-GraphicsDevice.PresentationParameters.BackBufferHeight,GraphicsDevice.PresentationParameters.BackBufferWidth ,GraphicsDevice.PresentationParameters.BackBufferHeight), new Rectangle(0, 0, Gradient.Width, Gradient.Height), Color.White);
             if (_SunPos.Z < 0)
             {
-                SpriteBatch.Draw(Sun_Oriol, SunPos, new Rectangle(0, 0, Sun.Width, Sun.Height), Color.Lerp(_Track.Options.SunColor, Color.Red, 0.2f) * 0.7f * Math.Min(-_SunPos.Z, 1f), 0, new Vector2(Sun_Oriol.Width, Sun_Oriol.Height) / 2, new Vector2(40f, 20f), SpriteEffects.None, 0);
+                SpriteBatch.Draw(Sun_Oriol, SunPos, new Rectangle(0, 0, Sun_Oriol.Width, Sun_Oriol.Height), Color.Lerp(_Track.Options.SunColor, Color.Red, 0.2f) * 0.7f * Math.Min(-_SunPos.Z, 1f), 0, new Vector2(Sun_Oriol.Width, Sun_Oriol.Height) / 2, new Vector2(40f, 20f), SpriteEffects.None, 0);
                 SpriteBatch.Draw(Sun, SunPos, new Rectangle(0, 0, Sun.Width, Sun.Height), _Track.Options.SunColor, 0, new Vector2(Sun.Width, Sun.Height) / 2, 2, SpriteEffects.None, 0);
             }
 

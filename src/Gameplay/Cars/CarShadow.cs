@@ -105,7 +105,7 @@ namespace Car_Engine
             this.BasicEffect.Projection = _Proj;
             this.BasicEffect.LightingEnabled = false;
             this.BasicEffect.VertexColorEnabled = false;
-            this.BasicEffect.Alpha = 1 - (height * 0.2f);
+            this.BasicEffect.Alpha = Divisor;
             this.BasicEffect.CurrentTechnique.Passes[0].Apply();
 
             this.GraphicsDevice.DepthStencilState = DepthStencilState.None;

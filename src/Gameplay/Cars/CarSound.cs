@@ -74,6 +74,7 @@ namespace Car_Engine
             this.CarEngineSound.Play();
             this.WheelsAsphaltSkeedSound.Play();
             this.WheelsGravelSkeedSound.Play();
+            this.WheelsAsphaltRideSound.Play();
             this.WheelsGravelRideSound.Play();
 
             this.SoudK = 3;
@@ -108,7 +109,7 @@ namespace Car_Engine
             {
                 float egas = Math.Abs(_Car.Physics.egas);
                 this.EnginePower = Math.Abs(egas);
-                this.CarEngineSound.Volume = MathHelper.Lerp(0.05f, 0.125f, _Car.Physics.egas) * this.SoudK;
+                this.CarEngineSound.Volume = MathHelper.Lerp(0.05f, 0.125f, egas) * this.SoudK;
                 this.CarEngineSound.Pitch = (Math.Abs(_Car.Physics.egas) * 2) - 1;
                 float WheelsAsphaltSkeedSoundV = 0;
                 float WheelsGravelSkeedSoundV = 0;

@@ -443,7 +443,8 @@ namespace Car_Engine
 
                 Material = d;
             }
-             
+            else
+                throw new FileNotFoundException("Track material map not found", Path.Combine(_Folder, "MaterialMapFinal"));
         }
 
         private Color[] LoadMapTexture(string _Folder, Color[] objects_shadows)
@@ -502,6 +503,7 @@ namespace Car_Engine
                     k = (int)Math.Sqrt(k);
 
                     Vector3 normal = Normals[i / k % (Width) + i / k / k / (Width) * (Width)];
+                    if (normal == Vector3.Zero) normal = Vector3.UnitZ;
                     normal.Normalize();
                     colors[i] *= Vector3.Dot(normal, sunPos) * 0.5f + 0.6f;
 

@@ -694,7 +694,7 @@ namespace Car_Engine
                         {
                             int I2 = I * (ChunkSize - 1) + X + HMapSize * (J * (ChunkSize - 1) + Y);
 
-                            if (I2 >= _HMap.Length)
+                            if (I2 >= _HMap.Length || I * (ChunkSize - 1) + X >= HMapSize)
                             {
                                 Vertexs[I, J][X + ChunkSize * Y].Position.Z = 0;
                                 Vertexs[I, J][X + ChunkSize * Y].Normal = Vector3.UnitZ;

@@ -253,7 +253,10 @@ public class SpriteRender
             VertexPCT[Count * 6 + 5].Color = CL;
 
             if (Count * 6 + 6 >= VertexPCT.Length)
+            {
+                Count++;
                 break;
+            }
             Count++;
         }
 
@@ -329,7 +332,7 @@ static public class StructManager
         byte[] Arr = new byte[Size];
         IntPtr Ptr = Marshal.AllocHGlobal(Size);
 
-        Marshal.StructureToPtr(_Struct, Ptr, true);
+        Marshal.StructureToPtr(_Struct, Ptr, false);
         Marshal.Copy(Ptr, Arr, 0, Size);
         Marshal.FreeHGlobal(Ptr);
 

@@ -152,11 +152,11 @@ namespace Car_Engine
         {
             if (_Gas > 1f)
             {
-                gas = 255; return;
+                gas = 255; brake = 0; return;
             }
             if (_Gas < -1f)
             {
-                gas = 0; return;
+                gas = 0; brake = 0; return;
             }
             gas = (byte)(127f + _Gas * 128f);
             brake = 0;

@@ -311,7 +311,15 @@ namespace Car_Engine
             }
             if (Brake)
             {
-                Spin -= Math.Sign(Spin) * Math.Abs(_BrakeMomentForce) / I * _Dt;
+                float bv = Math.Sign(Spin) * Math.Abs(_BrakeMomentForce) / I * _Dt;
+                if (Math.Abs(bv) < Math.Abs(Spin))
+                {
+                    Spin -= bv;
+                }
+                else
+                {
+                    Spin = 0;
+                }
             }
             Angle += Spin * _Dt;
         }
