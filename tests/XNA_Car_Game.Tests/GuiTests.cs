@@ -72,6 +72,45 @@ public class GuiTests
         A.Rectangle.Position = new Vector2(0, 0.1f);
         Assert.Equal(new Rectangle(500, 100, 1000, 100), A.Rec);
         Assert.Equal(new Rectangle(0, 205, 1000, 100), B.Rec);
+
+        B.Rectangle.StickVertical = null;
+        A.Rectangle.Position = new Vector2(0, 0.2f);
+        Assert.Equal(205, B.Rec.Y);
+    }
+
+    class KeyListener : GUIElement
+    {
+        public string Heard = "";
+        public override void KaysPrassed(string _Kays) { Heard += _Kays; }
+    }
+
+    [Fact]
+    public void ElementsAddedAtRuntimeAreFoundByTheirIDAndHearKeysOnlyWhileAttached()
+    {
+        GUI.GUI gui = Play.Start().Gui();
+        GUIElement A = new GUIElement();
+        KeyListener B = new KeyListener();
+        gui.MainElement.Add(A);
+        A.Add(new GUIElement());
+        A.Add(B);
+        Assert.Same(A, gui.FindElement(A.IDFull));
+        Assert.Same(B, gui.FindElement(B.IDFull));
+
+        A.Remove(B);
+        gui.SimulateKayPress("a");
+        A.Add(B);
+        gui.SimulateKayPress("b");
+        Assert.Equal("b", B.Heard);
+    }
+
+    [Fact]
+    public void ACheckBoxsPageTakesItsImagesFromTheFileServer()
+    {
+        GUIElement Root = Screen(1000, 500);
+        CheckBox C = new CheckBox();
+        Root.Add(C);
+        string Html = string.Concat(C.GenHTML("http://files.example/"));
+        Assert.Contains("src=\"http://files.example/html_img/checkbox/c1.png\"", Html);
     }
 
     [Fact]

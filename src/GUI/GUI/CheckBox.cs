@@ -48,24 +48,24 @@ namespace GUI
                 if (Parent.Checked == false)
                 {
                     if ((Parent.MouseHover == false) && (Parent.PressedLeft == false))
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/c1.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/c1.png\" ");
 
                     if ((Parent.MouseHover == true) && (Parent.PressedLeft == false))
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/c2.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/c2.png\" ");
 
                     if (Parent.PressedLeft == true)
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/c3.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/c3.png\" ");
                 }
                 else
                 {
                     if ((Parent.MouseHover == false) && (Parent.PressedLeft == false))
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/cc1.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/cc1.png\" ");
 
                     if ((Parent.MouseHover == true) && (Parent.PressedLeft == false))
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/cc2.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/cc2.png\" ");
 
                     if (Parent.PressedLeft == true)
-                        _Out.Add("src=\"http://127.0.0.1:81/html_img/checkbox/cc3.png\" ");
+                        _Out.Add("src=\"" + _FileServer + "html_img/checkbox/cc3.png\" ");
                 }
 
                 _Out.Add("style=\"");

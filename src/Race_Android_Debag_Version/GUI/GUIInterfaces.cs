@@ -223,6 +223,9 @@ public class GUIPosition {
             XParent.Rectangle.GPos.PositionPixelsXUpdateEvent -= RecalcPixelPositionX;
         }
         XParent = _Parent;
+        if (XParent == null) {
+            return;
+        }
         XParent.Rectangle.GPos.PositionPixelsXUpdateEvent += RecalcPixelPositionX;
 
         X.SetParent(_Parent.Rectangle.GSize.Width);
@@ -238,6 +241,9 @@ public class GUIPosition {
         }
 
         YParent = _Parent;
+        if (YParent == null) {
+            return;
+        }
         YParent.Rectangle.GPos.PositionPixelsYUpdateEvent += RecalcPixelPositionY;
 
         Y.SetParent(_Parent.Rectangle.GSize.Height);

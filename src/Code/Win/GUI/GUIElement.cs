@@ -112,7 +112,7 @@ namespace GUI
         public void Add(GUIElement _Element)
         {
             Elements.Add(_Element);
-            _Element.SetElement(Level, Elements.Count, IDFull, this, GUI);
+            _Element.SetElement(Level, Elements.Count - 1, IDFull, this, GUI);
             AfterAdd(_Element);
 
             if (AfterAddElementEvent != null) AfterAddElementEvent(_Element);
@@ -132,6 +132,7 @@ namespace GUI
             {
                 SelectEvent -= GUI.ElementSelect;
                 MouseMoveEvent -= GUI.ElementMouseMove;
+                GUI.KaysPrassed -= KaysPrassed;
             }
 
             for (int i = 0; i < Elements.Count; i++)
@@ -158,6 +159,7 @@ namespace GUI
             {
                 SelectEvent -= GUI.ElementSelect;
                 MouseMoveEvent -= GUI.ElementMouseMove;
+                this.GUI.KaysPrassed -= KaysPrassed;
             }
 
             this.GUI = _GUI; //Добавляем ГУИ в элемент
@@ -216,7 +218,7 @@ namespace GUI
         #region [--IDSystem--]
         public GUIElement FindElement(GUI_ID _ID)
         {
-            if (Level >= _ID.IDs.Count - 1)
+            if (Level >= _ID.IDs.Count)
                 return this;
             else
                 return Elements[_ID.IDs[Level]].FindElement(_ID);

@@ -79,7 +79,7 @@ namespace GUI
             }
             Text_ = _Text;
 
-            if (GUI != null || CastomFont != null)
+            if ((GUI != null || CastomFont != null) && Text_ != null)
             {
                 if (CastomFont == null)
                 {

@@ -190,15 +190,15 @@ namespace GUI
                 {
                     if (!Parent.MouseHover && !Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/c1.png") + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/c1.png") + "\" ");
                     }
                     if (Parent.MouseHover && !Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/c2.png") + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/c2.png") + "\" ");
                     }
                     if (Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/c3.png")  + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/c3.png")  + "\" ");
                     }
 
                 }
@@ -206,15 +206,15 @@ namespace GUI
                 {
                     if (!Parent.MouseHover && !Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/cc1.png") + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/cc1.png") + "\" ");
                     }
                     if (Parent.MouseHover && !Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/cc2.png") + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/cc2.png") + "\" ");
                     }
                     if (Parent.PressedLeft)
                     {
-                        HTML.Add("src=\"" + ("http://127.0.0.1:81/html_img/checkbox/cc3.png") + "\" ");
+                        HTML.Add("src=\"" + (_FileServer + "html_img/checkbox/cc3.png") + "\" ");
                     }
                 }
                 HTML.Add("style=\"");
