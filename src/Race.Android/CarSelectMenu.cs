@@ -157,7 +157,7 @@ namespace XNA_Car_Game
             B.ClickLeftEvent += delegate(GUIElement _E)
             {
                 if (BackEvent != null)
-                    BackEvent(B, null);
+                    BackEvent(_E, null);
             };
             MainRight.Add(B);
 
@@ -172,7 +172,7 @@ namespace XNA_Car_Game
             B.ClickLeftEvent += delegate(GUIElement _E)
             {
                 if (SelectCarEvent != null)
-                    SelectCarEvent(B, null);
+                    SelectCarEvent(_E, null);
             };
             MainRight.Add(B);
             Select = B;

@@ -798,7 +798,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Time:  " + Engine.Tracks.TracksState[Game.SelectTrack].GoldTime;
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].GoldTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].GoldTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;
@@ -810,7 +810,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Prize: " + ((currenttime >0&&currenttime < Engine.Tracks.TracksState[Game.SelectTrack].GoldTime) ? 0 : Engine.Tracks.TracksState[Game.SelectTrack].GoldPrize);
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].GoldTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].GoldTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;
@@ -831,7 +831,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Time:  " + Engine.Tracks.TracksState[Game.SelectTrack].SilverTime;
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].SilverTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].SilverTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;
@@ -843,7 +843,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Prize: " + ((currenttime >0&&currenttime < Engine.Tracks.TracksState[Game.SelectTrack].SilverTime) ? 0 : Engine.Tracks.TracksState[Game.SelectTrack].SilverPrize);
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].SilverTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].SilverTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;
@@ -864,7 +864,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Time:  " + Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime;
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;
@@ -876,7 +876,7 @@ namespace XNA_Car_Game
             lable.Rectangle.Y.Units = GUIValueUnits.Pixel;
             lable.Rectangle.StickVertical = element.Elements[element.Elements.Count - 1];
             lable.Text = "    Prize: " + ((currenttime >0 &&currenttime < Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime) ? 0 : Engine.Tracks.TracksState[Game.SelectTrack].BronzePrize);
-            if (currenttime < Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime)
+            if (currenttime > 0 && currenttime < Engine.Tracks.TracksState[Game.SelectTrack].BronzeTime)
                 lable.Color = Color.Green;
             else
                 lable.Color = Color.Red;

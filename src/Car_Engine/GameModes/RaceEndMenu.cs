@@ -155,7 +155,7 @@ namespace XNA_Car_Game
             button.Lable.Color = Color.Black;
             button.ClickLeftEvent += (GUIElement _e) =>
             {
-                if (ReplayEvent != null) ReplayEvent(button, null);
+                if (ReplayEvent != null) ReplayEvent(_e, null);
             };
             GUI.MainElement.Add(button);
 
@@ -168,7 +168,7 @@ namespace XNA_Car_Game
             button.Lable.Color = Color.Black;
             button.ClickLeftEvent += (GUIElement _e) =>
             {
-                if (MainMenuEvent != null) MainMenuEvent(button, null);
+                if (MainMenuEvent != null) MainMenuEvent(_e, null);
             };
             GUI.MainElement.Add(button);
 
@@ -181,7 +181,7 @@ namespace XNA_Car_Game
             button.Lable.Color = Color.Black;
             button.ClickLeftEvent += (GUIElement _e) =>
             {
-                if (ChallengesMenuEvent != null) ChallengesMenuEvent(button, null);
+                if (ChallengesMenuEvent != null) ChallengesMenuEvent(_e, null);
             };
             GUI.MainElement.Add(button);
 
