@@ -266,7 +266,6 @@ namespace Car_Engine
                     if (Gas > 0)
                     {
                         _Car.Physics.Gas = Gas;
-                        _Car.Physics.Brake = 0;
                     }
                     else
                     {
