@@ -9,8 +9,8 @@ namespace Data_Helper
     {
         public static byte[] Encrypt(byte[] data, string password)
         {
-            SymmetricAlgorithm sа = Rijndael.Create();
-            ICryptoTransform ct = sа.CreateEncryptor((new PasswordDeriveBytes(password, null)).GetBytes(16), new byte[16]);
+            SymmetricAlgorithm algorithm = Rijndael.Create();
+            ICryptoTransform ct = algorithm.CreateEncryptor((new PasswordDeriveBytes(password, null)).GetBytes(16), new byte[16]);
             MemoryStream ms = new MemoryStream();
             CryptoStream cs = new CryptoStream(ms, ct, CryptoStreamMode.Write);
             cs.Write(data, 0, data.Length);
@@ -40,8 +40,8 @@ namespace Data_Helper
 
         private static CryptoStream InternalDecrypt(byte[] data, string password)
         {
-            SymmetricAlgorithm sа = Rijndael.Create();
-            ICryptoTransform ct = sа.CreateDecryptor((new PasswordDeriveBytes(password, null)).GetBytes(16), new byte[16]);
+            SymmetricAlgorithm algorithm = Rijndael.Create();
+            ICryptoTransform ct = algorithm.CreateDecryptor((new PasswordDeriveBytes(password, null)).GetBytes(16), new byte[16]);
             MemoryStream ms = new MemoryStream(data);
             return new CryptoStream(ms, ct, CryptoStreamMode.Read);
         }
