@@ -18,31 +18,28 @@ namespace GUI
 
         public Frame2(GUIElement[,] _Mass = null) : base()
         {
-            GUIElement[,] _Masss;
-
             if (_Mass == null)
             {
-                _Masss = new GUIElement[3, 3];
+                Mass = new GUIElement[3, 3];
             }
             else
             {
-                _Masss = _Mass;
+                Mass = _Mass;
             }
 
             for (int _x = 0; _x < 3; _x++)
                 for (int _y = 0; _y < 3; _y++)
                 {
-                    if (_Masss[_x, _y] == null)
+                    if (Mass[_x, _y] == null)
                     {
-                        _Masss[_x, _y] = new GUIElement();
-                        _Masss[_x, _y].EnableThis = false;
-                        _Masss[_x, _y].VisibleThis = false;
-                        _Masss[_x, _y].PhysicalThis = false;
+                        Mass[_x, _y] = new GUIElement();
+                        Mass[_x, _y].EnableThis = false;
+                        Mass[_x, _y].VisibleThis = false;
+                        Mass[_x, _y].PhysicalThis = false;
                     }
 
-                    Elements.Add(_Masss[_x, _y]);
+                    Elements.Add(Mass[_x, _y]);
                 }
-            Mass = _Masss;
 
             ConnectMassElements();
             SetFrameBoundindDirection();
@@ -50,11 +47,11 @@ namespace GUI
             Rectangle.GSize.SizePixelsHeightUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsHeight(); };
             Rectangle.GSize.SizePixelsWidthUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsWidth(); };
 
-            _Masss[1, 0].Rectangle.GSize.SizePixelsHeightUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsHeight(); };
-            _Masss[1, 2].Rectangle.GSize.SizePixelsHeightUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsHeight(); };
+            Mass[1, 0].Rectangle.GSize.SizePixelsHeightUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsHeight(); };
+            Mass[1, 2].Rectangle.GSize.SizePixelsHeightUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsHeight(); };
 
-            _Masss[0, 1].Rectangle.GSize.SizePixelsWidthUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsWidth(); };
-            _Masss[2, 1].Rectangle.GSize.SizePixelsWidthUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsWidth(); };
+            Mass[0, 1].Rectangle.GSize.SizePixelsWidthUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsWidth(); };
+            Mass[2, 1].Rectangle.GSize.SizePixelsWidthUpdateEvent += (object _P, EventArgs _E) => { UpdateCenterElementsWidth(); };
         }
 
         public override void SetElement(int _Level, int _IDLocal, GUI_ID _ID, GUIElement _Parent, GUI _GUI)
@@ -151,18 +148,18 @@ namespace GUI
 
         private void UpdateCenterElementsHeight()
         {
-            float _Width = 0;
+            float _Height = 0;
             if (BoundingFrame == true)
             {
-                _Width = Rectangle.GSize.SizePixels.Y;
+                _Height = Rectangle.GSize.SizePixels.Y;
             }
             else
             {
-                _Width = Rectangle.GSize.SizePixels.Y - Mass[1, 0].Rectangle.GSize.SizePixels.Y - Mass[1, 2].Rectangle.GSize.SizePixels.Y;
+                _Height = Rectangle.GSize.SizePixels.Y - Mass[1, 0].Rectangle.GSize.SizePixels.Y - Mass[1, 2].Rectangle.GSize.SizePixels.Y;
             }
-            Mass[0, 1].Rectangle.GSize.Height.SetValue(_Width, GUIValueUnits.Pixel);
-            Mass[1, 1].Rectangle.GSize.Height.SetValue(_Width, GUIValueUnits.Pixel);
-            Mass[2, 1].Rectangle.GSize.Height.SetValue(_Width, GUIValueUnits.Pixel);
+            Mass[0, 1].Rectangle.GSize.Height.SetValue(_Height, GUIValueUnits.Pixel);
+            Mass[1, 1].Rectangle.GSize.Height.SetValue(_Height, GUIValueUnits.Pixel);
+            Mass[2, 1].Rectangle.GSize.Height.SetValue(_Height, GUIValueUnits.Pixel);
         }
         private void UpdateCenterElementsWidth()
         {

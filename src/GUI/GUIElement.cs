@@ -121,12 +121,12 @@ namespace GUI
         public void Remove(GUIElement _Element)
         {
             Elements.Remove(_Element);
-            _Element.UnSrtElement();
+            _Element.UnSetElement();
         }
         #endregion
 
 
-        public virtual void UnSrtElement()
+        public virtual void UnSetElement()
         {
             if (GUI != null)
             {
@@ -137,7 +137,7 @@ namespace GUI
 
             for (int i = 0; i < Elements.Count; i++)
             {
-                Elements[i].UnSrtElement();
+                Elements[i].UnSetElement();
             }
         }
 
@@ -285,16 +285,16 @@ namespace GUI
             }
 
 
-            bool Сlosed = false;
+            bool Closed = false;
             if (PhysicalThis)
             {
                 if (_PhysicalParent)
                 {
-                    Сlosed = UpdateMouse(_MouseState, _Closed);
+                    Closed = UpdateMouse(_MouseState, _Closed);
                 }
             }
 
-            if (Сlosed == false) return _Closed;
+            if (Closed == false) return _Closed;
             return true;
         }
 

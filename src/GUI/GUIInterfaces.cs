@@ -320,13 +320,9 @@ public class GUIPosition {
     public float CalcGlobalPixelsPositionX() {
         float GPosX = X.GetValue(GUIValueUnits.Pixel);
 
-        float PositionX = 0;
-        PositionX = XParent == null?0: XParent.Rectangle.GPos.CalcGlobalPixelsPositionX();
+        float PositionX = XParent == null?0: XParent.Rectangle.GPos.CalcGlobalPixelsPositionX();
 
-        float CenterParentX = 0;
-
-       
-        CenterParentX = XCenterParent.GetValue(GUIValueUnits.Pixel);
+        float CenterParentX = XCenterParent.GetValue(GUIValueUnits.Pixel);
         float CenterX = XCenter.GetValue(GUIValueUnits.Pixel);
         GPosX = GPosX * XDir + PositionX + CenterParentX - CenterX;
         return GPosX;
@@ -335,13 +331,9 @@ public class GUIPosition {
     public float CalcGlobalPixelsPositionY() {
         float GPosY = Y.GetValue(GUIValueUnits.Pixel);
 
-        float PositionY = 0;
-        PositionY = YParent == null?0: YParent.Rectangle.GPos.CalcGlobalPixelsPositionY();
+        float PositionY = YParent == null?0: YParent.Rectangle.GPos.CalcGlobalPixelsPositionY();
 
-        float CenterParentY = 0;
-
-      
-        CenterParentY = YCenterParent.GetValue(GUIValueUnits.Pixel);
+        float CenterParentY = YCenterParent.GetValue(GUIValueUnits.Pixel);
 
         float CenterY = YCenter.GetValue(GUIValueUnits.Pixel);
         GPosY = GPosY * YDir + PositionY + CenterParentY - CenterY;

@@ -94,14 +94,12 @@ namespace GUI
                 HTML.Add("style=\"");
                 if (this.UsingTextureRec)
                 {
-                    float ScaleX = (Rectangle.GSize.SizePixels.X * 1.0f) / TextureRec.Width;
-                    float CropX = Rectangle.GPos.PositionPixels.X - ScaleX * TextureRec.X;
-                    float NewOffsetX = CropX;
+                    float ScaleX = Rectangle.GSize.SizePixels.X / TextureRec.Width;
+                    float NewOffsetX = Rectangle.GPos.PositionPixels.X - ScaleX * TextureRec.X;
                     float NewScaleX = ScaleX * Texture.Width;
 
-                    float ScaleY = (Rectangle.GSize.SizePixels.Y * 1.0f) / TextureRec.Height;
-                    float CropY = Rectangle.GPos.PositionPixels.Y - ScaleY * TextureRec.Y;
-                    float NewOffsetY = CropY;
+                    float ScaleY = Rectangle.GSize.SizePixels.Y / TextureRec.Height;
+                    float NewOffsetY = Rectangle.GPos.PositionPixels.Y - ScaleY * TextureRec.Y;
                     float NewScaleY = ScaleY * Texture.Height;
 
 
@@ -167,14 +165,12 @@ namespace GUI
             HTML.Add("style=\"");
             if (this.UsingTextureRec)
             {
-                float ScaleX = (Rectangle.GSize.SizePixels.X * 1.0f) / TextureRec.Width;
-                float CropX = Rectangle.GPos.PositionPixels.X - ScaleX * TextureRec.X;
-                float NewOffsetX = CropX;
+                float ScaleX = Rectangle.GSize.SizePixels.X / TextureRec.Width;
+                float NewOffsetX = Rectangle.GPos.PositionPixels.X - ScaleX * TextureRec.X;
                 float NewScaleX = ScaleX * Texture.Width;
 
-                float ScaleY = (Rectangle.GSize.SizePixels.Y * 1.0f) / TextureRec.Height;
-                float CropY = Rectangle.GPos.PositionPixels.Y - ScaleY * TextureRec.Y;
-                float NewOffsetY = CropY;
+                float ScaleY = Rectangle.GSize.SizePixels.Y / TextureRec.Height;
+                float NewOffsetY = Rectangle.GPos.PositionPixels.Y - ScaleY * TextureRec.Y;
                 float NewScaleY = ScaleY * Texture.Height;
 
 

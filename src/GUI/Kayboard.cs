@@ -95,7 +95,7 @@ namespace GUI
                 B.Rectangle.Position = new Vector2(O + (WS + C) * Strs.IndexOf(S), 0.5f);
                 B.Text = S;
 
-                B.ClickLeftEvent += new ElementEvent(ButtonClick);
+                B.ClickLeftEvent += ButtonClick;
                 Elements.Add(B);
 
 
@@ -109,7 +109,7 @@ namespace GUI
                 B.Rectangle.Position = new Vector2(O + (WS + C) * Strs2.IndexOf(S), 0.62f);
                 B.Text = S;
 
-                B.ClickLeftEvent += new ElementEvent(ButtonClick);
+                B.ClickLeftEvent += ButtonClick;
                 Elements.Add(B);
             }
             foreach (var S in Strs3)
@@ -121,7 +121,7 @@ namespace GUI
                 B.Rectangle.Position = new Vector2(O + (WS + C) * Strs3.IndexOf(S), 0.74f);
                 B.Text = S;
 
-                B.ClickLeftEvent += new ElementEvent(ButtonClick);
+                B.ClickLeftEvent += ButtonClick;
                 Elements.Add(B);
             }
             foreach (var S in Strs4)
@@ -133,7 +133,7 @@ namespace GUI
                 B.Rectangle.Position = new Vector2(O + (WS + C) * Strs4.IndexOf(S), 0.86f);
                 B.Text = S;
 
-                B.ClickLeftEvent += new ElementEvent(ButtonClick);
+                B.ClickLeftEvent += ButtonClick;
                 Elements.Add(B);
             }
 

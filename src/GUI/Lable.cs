@@ -157,10 +157,7 @@ namespace GUI
                 
                 AutoScale = GUI.Height / 1200.0f;
                 Rectangle.Size *= AutoScale * Scale;
-                GUIRectangle GUIRectangle = GUI.MainElement.Rectangle;
-                UpdateEvent UpdateEvent = null;
-                if (UpdateEvent == null)
-                UpdateEvent = delegate ()
+                GUI.MainElement.Rectangle.UpdateEvent += delegate ()
                 {
                     if (Text != null)
                         
@@ -177,7 +174,6 @@ namespace GUI
                             Rectangle.Size *= AutoScale * Scale;
                         }
                 };
-                GUIRectangle.UpdateEvent += UpdateEvent;
                 Updated();
             }
         }
