@@ -335,16 +335,16 @@ namespace Car_Engine
             if (Autopilot.Points2 == null) return;
             if (Autopilot.Points2.Count == 0) return;
             VertexPositionColor[] v = new VertexPositionColor[Autopilot.Points2.Count * 2];
-            float max_speed = float.MaxValue, min_speed = float.MinValue;
+            float min_speed = float.MaxValue, max_speed = float.MinValue;
             for (int i = 0; i < Autopilot.Points2.Count; i++)
                 {
-                min_speed = System.Math.Max(min_speed, Autopilot.Points2[i].TargetVelocity);
-                max_speed = System.Math.Min(max_speed, Autopilot.Points2[i].TargetVelocity);
+                max_speed = System.Math.Max(max_speed, Autopilot.Points2[i].TargetVelocity);
+                min_speed = System.Math.Min(min_speed, Autopilot.Points2[i].TargetVelocity);
                 }
             for (int i = 0; i < Autopilot.Points2.Count; i++)
                 {
                 float h = _Track.GetHeigh(Autopilot.Points2[i].Position);
-                Color c = Color.Lerp(Color.White, Color.Red, ((Autopilot.Points2[i].TargetVelocity - max_speed) / (min_speed - max_speed)));
+                Color c = Color.Lerp(Color.White, Color.Red, ((Autopilot.Points2[i].TargetVelocity - min_speed) / (max_speed - min_speed)));
                 if (i >= Autopilot.CurrentPoint && i <= Autopilot.CurrentPoint + 10)
                     {
                     c = Color.Red;

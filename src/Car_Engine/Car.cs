@@ -144,13 +144,13 @@ namespace Car_Engine
                 CarUpdateState n = c;
                 CarUpdateState gg = l;
 
-                float XX = 1f - (float)(ReplayState - 1f) / (c.N);
+                float PreviousWeight = 1f - (float)(ReplayState - 1f) / (c.N);
 
-                Physics.CarRotation = Matrix.CreateFromQuaternion(Quaternion.Normalize(Quaternion.Lerp(n.Rotation, gg.Rotation, XX)));
-                Physics.Position = Vector3.Lerp(n.Position, gg.Position, XX);
+                Physics.CarRotation = Matrix.CreateFromQuaternion(Quaternion.Normalize(Quaternion.Lerp(n.Rotation, gg.Rotation, PreviousWeight)));
+                Physics.Position = Vector3.Lerp(n.Position, gg.Position, PreviousWeight);
 
-                Physics.Velocity = Vector3.Lerp(n.Velocity, gg.Velocity, XX);
-                Physics.AngleVelocity = Vector3.Lerp(n.AngleVelocity, gg.AngleVelocity, XX);
+                Physics.Velocity = Vector3.Lerp(n.Velocity, gg.Velocity, PreviousWeight);
+                Physics.AngleVelocity = Vector3.Lerp(n.AngleVelocity, gg.AngleVelocity, PreviousWeight);
 
                 Physics.wa_correction = 127;
 

@@ -170,19 +170,19 @@ namespace Car_Engine
 
             foreach (TouchLocation TouchL in _TouchCollection)
             {
-                int XX = (int)TouchL.Position.X;
-                int YY = (int)TouchL.Position.Y;
+                int TouchX = (int)TouchL.Position.X;
+                int TouchY = (int)TouchL.Position.Y;
 
-                if (HandBrakeRec.Contains(XX, YY))
+                if (HandBrakeRec.Contains(TouchX, TouchY))
                 {
                     HandBreakActive = true;
                 }
 
-                if (GasRec.Contains(XX, YY))
+                if (GasRec.Contains(TouchX, TouchY))
                 {
                     if (Engine.Options.AnalogGas)
                     {
-                        Gas = 1 + (GasRec.Y - YY) * 1f / GasRec.Height;
+                        Gas = 1 + (GasRec.Y - TouchY) * 1f / GasRec.Height;
                     }
                     else
                     {
@@ -192,17 +192,17 @@ namespace Car_Engine
                     UseGas = true;
                 }
 
-                if (BrakeRec.Contains(XX, YY))
+                if (BrakeRec.Contains(TouchX, TouchY))
                 {
                     if (Engine.Options.AnalogBrake)
                     {
                         if (Engine.Options.Controls != ControlsMetod.Accelerometer)
                         {
-                            Brake = -(BrakeRec.Y - YY) * 1f / BrakeRec.Height;
+                            Brake = -(BrakeRec.Y - TouchY) * 1f / BrakeRec.Height;
                         }
                         else
                         {
-                            Brake = 1 + (BrakeRec.Y - YY) * 1f / BrakeRec.Height;
+                            Brake = 1 + (BrakeRec.Y - TouchY) * 1f / BrakeRec.Height;
                         }
                     }
                     else
@@ -213,21 +213,21 @@ namespace Car_Engine
                     UseBrake = true;
                 }
 
-                if (TornLeftRec.Contains(XX, YY) && Engine.Options.Controls == ControlsMetod.Digital)
+                if (TornLeftRec.Contains(TouchX, TouchY) && Engine.Options.Controls == ControlsMetod.Digital)
                 {
                     WheelAngle += 1;
 
                     UseWheelAngle = true;
                 }
 
-                if (TornRightRec.Contains(XX, YY) && Engine.Options.Controls == ControlsMetod.Digital)
+                if (TornRightRec.Contains(TouchX, TouchY) && Engine.Options.Controls == ControlsMetod.Digital)
                 {
                     WheelAngle -= 1;
 
                     UseWheelAngle = true;
                 }
 
-                if (WheelsAnalogRec.Contains(XX, YY) && Engine.Options.Controls == ControlsMetod.Analog)
+                if (WheelsAnalogRec.Contains(TouchX, TouchY) && Engine.Options.Controls == ControlsMetod.Analog)
                 {
                     if (WheelDeltaMove)
                     {
@@ -240,7 +240,7 @@ namespace Car_Engine
                     }
                     else
                     {
-                        WheelAngle += (WheelsAnalogRec.X - XX) * 2f / WheelsAnalogRec.Width + 1f;
+                        WheelAngle += (WheelsAnalogRec.X - TouchX) * 2f / WheelsAnalogRec.Width + 1f;
                     }
 
                     UseWheelAngle = true;

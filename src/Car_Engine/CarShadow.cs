@@ -37,22 +37,21 @@ namespace Car_Engine
 
             float WidthEx;
             float HeightEx;
-            float FrontWheelsXOffset = 0f;
-            float FrontWheelsCount = 0f;
+            float WheelsXOffset = 0f;
+            float WheelsYOffset = 0f;
             float FrontWheelsX = 0f;
-            int i2;
-            for (i2 = 0; i2 < _Car.Physics.Wheels.Count; i2++)
+            for (int i = 0; i < _Car.Physics.Wheels.Count; i++)
             {
-                FrontWheelsXOffset += Math.Abs(_Car.Physics.Wheels[i2].Position.X);
-                FrontWheelsCount += Math.Abs(_Car.Physics.Wheels[i2].Position.Y);
-                FrontWheelsX += _Car.Physics.Wheels[i2].Position.X;
+                WheelsXOffset += Math.Abs(_Car.Physics.Wheels[i].Position.X);
+                WheelsYOffset += Math.Abs(_Car.Physics.Wheels[i].Position.Y);
+                FrontWheelsX += _Car.Physics.Wheels[i].Position.X;
             }
 
-            FrontWheelsXOffset /= _Car.Physics.Wheels.Count;
-            FrontWheelsCount /= _Car.Physics.Wheels.Count;
+            WheelsXOffset /= _Car.Physics.Wheels.Count;
+            WheelsYOffset /= _Car.Physics.Wheels.Count;
             FrontWheelsX /= _Car.Physics.Wheels.Count * 6;
-            WidthEx = 2.5f / (FrontWheelsXOffset * (Divisor + 1));
-            HeightEx = 0.8f / FrontWheelsCount;
+            WidthEx = 2.5f / (WheelsXOffset * (Divisor + 1));
+            HeightEx = 0.8f / WheelsYOffset;
 
             Matrix TransformationMatrix = Matrix.CreateTranslation(new Vector3(-0.5f, -0.5f, 0)) *
                                           Matrix.CreateRotationZ(-CarRotationZ) *

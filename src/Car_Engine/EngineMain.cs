@@ -186,7 +186,7 @@ namespace Car_Engine
         #endregion
 
 
-        #region LoadCasсades
+        #region LoadCascades
 
         public void CreateScreenRT()
         {

@@ -223,10 +223,10 @@ public class SpriteRender
         {
             Vector3 Position = P.Position;
             float Size = P.Time * (1.0f) + 0.7f;
-            float Color = (float)(Math.Sqrt(P.LiveTime - P.Time)) * 1.5f;
+            float Brightness = (float)(Math.Sqrt(P.LiveTime - P.Time)) * 1.5f;
 
-            if (Color > 0.5f) Color = 0.5f;
-            var CL = Microsoft.Xna.Framework.Color.White * (Color);
+            if (Brightness > 0.5f) Brightness = 0.5f;
+            var CL = Color.White * Brightness;
 
             Position.Z += _Track.GetHeigh(new Vector2(Position.X, Position.Y));
 

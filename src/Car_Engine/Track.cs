@@ -381,22 +381,22 @@ namespace Car_Engine
                 Data = Data_Helper.DataHalper.ByteArrayToStructArray<SCheckpoint>(f.ReadAllBytes(Path.Combine(_Folder, "Checkpoints")));
                 for (int i = 0; i < Data.Length; i++)
                 {
-                    Vector2 _1JL = Data[i].Position * 512;
-                    Vector2 _2JL = _1JL + new Vector2((float)Math.Cos(Data[i].Rotation + MathHelper.PiOver2), (float)Math.Sin(Data[i].Rotation + MathHelper.PiOver2)) * 8;
+                    Vector2 Center = Data[i].Position * 512;
+                    Vector2 LeftEnd = Center + new Vector2((float)Math.Cos(Data[i].Rotation + MathHelper.PiOver2), (float)Math.Sin(Data[i].Rotation + MathHelper.PiOver2)) * 8;
 
-                    Vector2 _3JL = _1JL + new Vector2((float)Math.Cos(Data[i].Rotation - MathHelper.PiOver2), (float)Math.Sin(Data[i].Rotation - MathHelper.PiOver2)) * 8;
+                    Vector2 RightEnd = Center + new Vector2((float)Math.Cos(Data[i].Rotation - MathHelper.PiOver2), (float)Math.Sin(Data[i].Rotation - MathHelper.PiOver2)) * 8;
 
-                    Checkpoints.Add(new Checkpoint(_3JL * (MeterInPixel), _2JL * (MeterInPixel)));
+                    Checkpoints.Add(new Checkpoint(RightEnd * (MeterInPixel), LeftEnd * (MeterInPixel)));
 
                     MapObject o = new MapObject();
-                    o.X = (int)_2JL.X; ;
-                    o.Y = (int)_2JL.Y;
+                    o.X = (int)LeftEnd.X; ;
+                    o.Y = (int)LeftEnd.Y;
                     o.T = (byte)i;
                     Objects[0].Add(o);
 
                     o = new MapObject();
-                    o.X = (int)_3JL.X; ;
-                    o.Y = (int)_3JL.Y;
+                    o.X = (int)RightEnd.X; ;
+                    o.Y = (int)RightEnd.Y;
                     o.T = (byte)i;
                     Objects[0].Add(o);
                 }
