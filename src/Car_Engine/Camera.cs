@@ -112,8 +112,7 @@ namespace Car_Engine
                         {
                             if (Engine.LookAtCar != null)
                                 {
-                                    Vector3 cameraPos;
-                                    cameraPos = Engine.LookAtCar.Physics.Position - Engine.LookAtCar.Physics.CarDirection * 3 + Vector3.UnitZ * 1.5f;
+                                    Vector3 cameraPos = Engine.LookAtCar.Physics.Position - Engine.LookAtCar.Physics.CarDirection * 3 + Vector3.UnitZ * 1.5f;
                                     CameraPos = Vector3.Lerp(CameraPos, cameraPos, 0.03f);
                                     float h = Engine.Track.GetHeigh(new Vector2(CameraPos.X, CameraPos.Y));
                                     CameraPos.Z = System.Math.Max(h + 0.5f, CameraPos.Z);
@@ -125,8 +124,7 @@ namespace Car_Engine
                         {
                             if (Engine.LookAtCar != null)
                                 {
-                                    Vector3 cameraPos;
-                                    cameraPos = Engine.LookAtCar.Physics.Position - Engine.LookAtCar.Physics.CarDirection * 0.1f + Engine.LookAtCar.Physics.CarRight * 0.4f + Engine.LookAtCar.Physics.CarUpVector * 0.6f;
+                                    Vector3 cameraPos = Engine.LookAtCar.Physics.Position - Engine.LookAtCar.Physics.CarDirection * 0.1f + Engine.LookAtCar.Physics.CarRight * 0.4f + Engine.LookAtCar.Physics.CarUpVector * 0.6f;
                                     Vector3 acc = -Engine.LookAtCar.Physics.Acc / 1500;
                                     float l= acc.Length();
                                     if (l > 0.03f)

@@ -141,16 +141,13 @@ namespace Car_Engine
                 Physics.TractionControl_Disable = false;
                 Physics.ABS = c.ABS;
 
-                CarUpdateState n = c;
-                CarUpdateState gg = l;
+                float PreviousWeight = 1f - (ReplayState - 1f) / c.N;
 
-                float PreviousWeight = 1f - (float)(ReplayState - 1f) / (c.N);
+                Physics.CarRotation = Matrix.CreateFromQuaternion(Quaternion.Normalize(Quaternion.Lerp(c.Rotation, l.Rotation, PreviousWeight)));
+                Physics.Position = Vector3.Lerp(c.Position, l.Position, PreviousWeight);
 
-                Physics.CarRotation = Matrix.CreateFromQuaternion(Quaternion.Normalize(Quaternion.Lerp(n.Rotation, gg.Rotation, PreviousWeight)));
-                Physics.Position = Vector3.Lerp(n.Position, gg.Position, PreviousWeight);
-
-                Physics.Velocity = Vector3.Lerp(n.Velocity, gg.Velocity, PreviousWeight);
-                Physics.AngleVelocity = Vector3.Lerp(n.AngleVelocity, gg.AngleVelocity, PreviousWeight);
+                Physics.Velocity = Vector3.Lerp(c.Velocity, l.Velocity, PreviousWeight);
+                Physics.AngleVelocity = Vector3.Lerp(c.AngleVelocity, l.AngleVelocity, PreviousWeight);
 
                 Physics.wa_correction = 127;
 

@@ -231,7 +231,7 @@ namespace Car_Engine
                 {
                     if (WheelDeltaMove)
                     {
-                        TouchLocation TouchPrev = new TouchLocation();
+                        TouchLocation TouchPrev;
 
                         if (TouchL.State == TouchLocationState.Moved && TouchL.TryGetPreviousLocation(out TouchPrev))
                         {
@@ -247,9 +247,9 @@ namespace Car_Engine
                 }
             }
 
-            Gas = (Gas *= 1.2f);
-            Brake = (Brake *= 1.2f);
-            WheelAngle = WheelAngle *= 1.2f;
+            Gas *= 1.2f;
+            Brake *= 1.2f;
+            WheelAngle *= 1.2f;
 
             Gas -= Brake;
 

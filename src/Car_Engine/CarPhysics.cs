@@ -139,7 +139,7 @@ namespace Car_Engine
         {
             get
             {
-                return (float)((DateTime.Now.Ticks - EngineShotLastTime) / 1e6f);
+                return (DateTime.Now.Ticks - EngineShotLastTime) / 1e6f;
             }
         }
 
@@ -347,10 +347,9 @@ namespace Car_Engine
                 int pow = 1;
                 int sign = -1;
                 int max_iterate = 1000;
-                sign = -1;
                 do
                 {
-                    pw += (float)sign * dir * H / (float)pow;
+                    pw += sign * dir * H / pow;
                     pow *= 2;
                     h = _Track.GetHeigh(new Vector2(pw.X, pw.Y));
                     if (pw.Z > h)
@@ -444,8 +443,8 @@ namespace Car_Engine
                 if (Elements[i].Effect) { continue; }
                 float departed_gas = Gas * EnginePower * 735.5f / n;
                 float departed_brake = M * G / 4f * 1.2f;
-                float brake_d = Elements[i].Position.X > 0f ? (float)(Brake * departed_brake) : (float)(Brake * departed_brake) * 0.5f;
-                float br = Elements[i].Position.X < 0f ? (float)(HandBrake * departed_brake) : 0f;
+                float brake_d = Elements[i].Position.X > 0f ? Brake * departed_brake : Brake * departed_brake * 0.5f;
+                float br = Elements[i].Position.X < 0f ? HandBrake * departed_brake : 0f;
                 if (Elements[i].Skid && TractionControl && !TractionControl_Disable)
                 {
                     departed_gas = 0f;
@@ -464,8 +463,7 @@ namespace Car_Engine
                 Vector3 p = Vector3.Transform(Elements[i].Position, CarRotation);
                 Vector3 tn = Vector3.Cross(AngleVelocity, p);
                 Vector3 cts = Velocity + tn;
-                Vector3 dirr;
-                dirr = Elements[i].Steering ? WheelDirection : CarDirection;
+                Vector3 dirr = Elements[i].Steering ? WheelDirection : CarDirection;
                 Vector3 dir = Elements[i].Update(departed_gas, brake_d, cts, dirr, _Dt);
 
                 ft += dir;

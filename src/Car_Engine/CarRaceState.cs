@@ -42,7 +42,7 @@ namespace Car_Engine
         public void Update(Car _Car, Vector3 _CarOldPos, Vector3 _CarNewPos, Track _Track, float _Dt)
         {
             CarID = (byte)_Car.CarID;
-            TrackID = (byte)0;
+            TrackID = 0;
 
             RaceTime += _Dt;
 
@@ -159,20 +159,15 @@ namespace Car_Engine
 
         public byte[] SaveRace()
         {
-            CarUpdateState[] StatesArray = CarStates;
+            int N = System.Runtime.InteropServices.Marshal.SizeOf(CarStates[0]);
+            byte[] CarUpdateStateBytes = new byte[N * ReplayStateCount];
 
-
-            int StructSize = System.Runtime.InteropServices.Marshal.SizeOf(StatesArray[0]);
-            int AllSizeStates = StructSize * ReplayStateCount;
-            byte[] CarUpdateStateBytes = new byte[AllSizeStates];
-
-            int N = System.Runtime.InteropServices.Marshal.SizeOf(StatesArray[0]);
             byte[] Ret = new byte[N];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(N);
 
             for (int i = 0; i < ReplayStateCount; i++)
             {
-                System.Runtime.InteropServices.Marshal.StructureToPtr(StatesArray[i], ptr, true);
+                System.Runtime.InteropServices.Marshal.StructureToPtr(CarStates[i], ptr, true);
                 System.Runtime.InteropServices.Marshal.Copy(ptr, Ret, 0, N);
                 Buffer.BlockCopy(Ret, 0, CarUpdateStateBytes, i * N, N);
             }
@@ -186,7 +181,7 @@ namespace Car_Engine
             ListData.Add(new byte[] { CarID });
             ListData.Add(new byte[] { TrackID });
             ListData.Add(Data_Helper.DataHalper.StringToBytes(PlayerName));
-            ListData.Add(BitConverter.GetBytes((Single)RaceTime));
+            ListData.Add(BitConverter.GetBytes(RaceTime));
             ListData.Add(CarUpdateStateBytes);
             return Data_Helper.DataHalper.ArrayFromListArray(ListData);
         }
@@ -240,7 +235,7 @@ namespace Car_Engine
             StartPos += Count;
 
             StartPos += 4;
-            RaceTime = BitConverter.ToSingle(_Data, StartPos); ;
+            RaceTime = BitConverter.ToSingle(_Data, StartPos);
             StartPos += 4;
 
 

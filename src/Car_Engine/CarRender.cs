@@ -109,7 +109,7 @@ public struct CarRenderData
                         Effect.DirectionalLight2.Enabled = false;
                     }
 
-                    Effect.TextureEnabled = Effect.Texture == null ? false : (true); ;
+                    Effect.TextureEnabled = Effect.Texture != null;
                     Effect.LightingEnabled = true;
                     Effect.AmbientLightColor = Vector3.One / 2;
                     Effect.SpecularPower = 130;
@@ -156,7 +156,7 @@ public struct CarRenderData
                         Effect.DirectionalLight2.Enabled = false;
                     }
 
-                    Effect.TextureEnabled = Effect.Texture == null ? false : (true); ;
+                    Effect.TextureEnabled = Effect.Texture != null;
                     Effect.LightingEnabled = true;
                     Effect.AmbientLightColor = Vector3.One / 4;
                 }
@@ -164,10 +164,9 @@ public struct CarRenderData
 
             {
 
-                Matrix CPos;
                 // Calculate the base transformation by combining
                 // translation, rotation, and scaling  
-                CPos = CarBaseMatrix * _Car.CarWorld;
+                Matrix CPos = CarBaseMatrix * _Car.CarWorld;
 
                 CarModel.Draw(CPos, _View, _Proj);
             }
@@ -178,7 +177,7 @@ public struct CarRenderData
                 {
                     Matrix WheelPosition = WheelBaseMatrix;
 
-                    Microsoft.Xna.Framework.Matrix LocalWheelRotation;
+                    Matrix LocalWheelRotation;
                     if (_Car.Elements[i].Steering == false)
                     {
                         LocalWheelRotation = _Car.CarRotation;
@@ -307,7 +306,7 @@ public struct CarRenderData
                     // Отображем часть сетки
                     PartEffect = (BasicEffect)part.Effect;
                     Effect.Texture = PartEffect.Texture;
-                    Effect.TextureEnabled = Effect.Texture == null ? false : (true);
+                    Effect.TextureEnabled = Effect.Texture != null;
                     Effect.DiffuseColor = PartEffect.DiffuseColor;
 
                     if (_CastomColor != Color.White)
@@ -344,7 +343,7 @@ public struct CarRenderData
                         // Отображем часть сетки
                         PartEffect = (BasicEffect)part.Effect;
                         Effect.Texture = PartEffect.Texture;
-                        Effect.TextureEnabled = Effect.Texture == null ? false : (true);
+                        Effect.TextureEnabled = Effect.Texture != null;
                         Effect.DiffuseColor = PartEffect.DiffuseColor;
                         Effect.EmissiveColor = PartEffect.EmissiveColor;
                         Effect.CurrentTechnique.Passes[0].Apply();

@@ -108,9 +108,9 @@ namespace Car_Engine
             if (this.Enable && _Car != null)
             {
                 float egas = Math.Abs(_Car.Physics.egas);
-                this.EnginePower = Math.Abs(egas);
+                this.EnginePower = egas;
                 this.CarEngineSound.Volume = MathHelper.Lerp(0.05f, 0.125f, egas) * this.SoudK;
-                this.CarEngineSound.Pitch = (Math.Abs(_Car.Physics.egas) * 2) - 1;
+                this.CarEngineSound.Pitch = (egas * 2) - 1;
                 float WheelsAsphaltSkeedSoundV = 0;
                 float WheelsGravelSkeedSoundV = 0;
                 float WheelsAsphaltRideSoundV = 0;
@@ -119,7 +119,7 @@ namespace Car_Engine
                 {
                     if (!W.Fly)
                     {
-                        if ((W.Material == 7 || W.Material == 8) && !W.Frame)
+                        if ((W.Material == (int)TrackMaterials.Asphalt || W.Material == (int)TrackMaterials.Markings) && !W.Frame)
                         {
                             WheelsAsphaltSkeedSoundV += (W.SurfaceVelocity.LengthSquared() / 1000) * Math.Min(W.DownForce / 5000, 1);
                             WheelsAsphaltRideSoundV += Math.Abs(W.Spin) / 700;

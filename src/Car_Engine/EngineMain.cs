@@ -240,7 +240,7 @@ namespace Car_Engine
 
         public void LoadCarFromReplayTask(int _N, byte[] _Replay)
         {
-            Task t1 = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Lowest;
                 LoadCarFromReplay(_N, _Replay);
@@ -337,7 +337,7 @@ namespace Car_Engine
                         GameTime += (long)(10000000.0f * calcdt);
                     }
                     
-                    dt += 0.002f;
+                    dt += calcdt;
 
                     if (RaceCars != null)
                     {
@@ -415,7 +415,7 @@ namespace Car_Engine
         {
             lock (RaceCars)
             {
-                for (int i = 0; i < RaceCars.Count; i--, i++)
+                for (int i = 0; i < RaceCars.Count;)
                 {
                     RemoveCar(i);
                 }
@@ -455,16 +455,14 @@ namespace Car_Engine
 
         private void UpdateCar(Car _Car, float _Dt)
         {
-            float dt = _Dt;
-
             if (UpdatePhysics && !_Car.FromReplay)
             {
-                _Car.Update(Track, dt, Camera.CameraPos, false);
+                _Car.Update(Track, _Dt, Camera.CameraPos, false);
             }
 
             if (_Car.FromReplay)
             {
-                _Car.Update(Track, dt, Camera.CameraPos, RaceCars.Count <= 1 || _Car == LookAtCar);
+                _Car.Update(Track, _Dt, Camera.CameraPos, RaceCars.Count <= 1 || _Car == LookAtCar);
 
                 if (_Car.ReplayEnd)
                 {
@@ -587,8 +585,6 @@ namespace Car_Engine
 
                 Matrix View = Camera.View;
                 Matrix Proj = Camera.Proj;
-                Matrix _mVP = View * Proj * Matrix.CreateScale(new Vector3(1, -1, 1)) *
-                    Matrix.CreateTranslation(new Vector3(1, 1, 0)) * Matrix.CreateScale(new Vector3(GraphicsDevice.Viewport.Width / 2, GraphicsDevice.Viewport.Height / 2, 1));
 
                 Sky.Draw(View, Proj, Track);
 
@@ -657,10 +653,7 @@ namespace Car_Engine
                 {
                     if (RaceManager.StartTime < 1)
                     {
-                        string str = "" + (int)(-RaceManager.StartTime + 1);
                         float scale = (-(-RaceManager.StartTime + 1) % 1) + 2;
-
-                        Vector2 v2 = SpriteFont.MeasureString(str) / 2;
 
                         SpriteBatch.Begin();
                         SpriteBatch.Draw(StartTimer, new Vector2(GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height) / 2, new Rectangle((3 - (int)(-RaceManager.StartTime + 1)) * 128, 0, 128, 128), Color.White, 0, new Vector2(64, 64), 1 * scale, SpriteEffects.None, 0);
@@ -719,7 +712,7 @@ namespace Car_Engine
                         else
                         {
                             SpriteBatch.Draw(Pointer, new Vector2(0, 0) + (new Vector2(-Car.Physics.Position.X, Car.Physics.Position.Y) * WH) +
-                                new Vector2(1, 0), new Rectangle(0, 0, Pointer.Width, Pointer.Height), Color.Yellow * 1f, -Car.Physics.CarRotationZ - MathHelper.PiOver2, new Vector2(Pointer.Width, Pointer.Height) / 2.0f, 0.001f, SpriteEffects.None, 0);
+                                new Vector2(1, 0), new Rectangle(0, 0, Pointer.Width, Pointer.Height), Color.Yellow, -Car.Physics.CarRotationZ - MathHelper.PiOver2, new Vector2(Pointer.Width, Pointer.Height) / 2.0f, 0.001f, SpriteEffects.None, 0);
                         }
                     }
 
@@ -822,8 +815,7 @@ namespace Car_Engine
                                 GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
                                 GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
-                                Effect E = ReflectionsEffect;
-                                Car.Render.DrawEffect(Car.Physics, _View, _Proj, E);
+                                Car.Render.DrawEffect(Car.Physics, _View, _Proj, ReflectionsEffect);
                             }
                         }
                     }
@@ -976,7 +968,6 @@ namespace Car_Engine
 
                 if (LookAtCar != null && DrawCarSpeedTime)
                 {
-                    Vector2 v = new Vector2(0, 0);
                     float speed = LookAtCar.Physics.Velocity.Length() * 3.6f;
                     string sec = "" + (int)LookAtCar.State.RaceTime + "." + (int)((LookAtCar.State.RaceTime % 1) * 10);
 

@@ -48,7 +48,7 @@ namespace Car_Engine
 
 
             Car.State = new CarRaceState();
-            Car.State.LapEvent += new CarRaceState.RaceEvent(NewLap);
+            Car.State.LapEvent += NewLap;
             Car.State.TrackForward = TrackForward;
             if (_Laps == 0)
             {
@@ -75,7 +75,7 @@ namespace Car_Engine
 
         public void Update(float _Dt)
         {
-            if (State != 2)
+            if (State != RaceState.Finished)
             {
                 StartTime += _Dt;
             }
@@ -95,7 +95,7 @@ namespace Car_Engine
             if (Car.State.Lap > Laps)
             {
                 InRace = false;
-                State = 2;
+                State = RaceState.Finished;
                 Engine.CameraMod = 2;
                 if (RaceEnd != null)
                     RaceEnd();

@@ -222,7 +222,7 @@ public class SpriteRender
         foreach (Particals.Partical P in _Particals.ParticalsList)
         {
             Vector3 Position = P.Position;
-            float Size = P.Time * (1.0f) + 0.7f;
+            float Size = P.Time + 0.7f;
             float Brightness = (float)(Math.Sqrt(P.LiveTime - P.Time)) * 1.5f;
 
             if (Brightness > 0.5f) Brightness = 0.5f;
@@ -278,9 +278,7 @@ public class SpriteRender
         for (int I = 0; I < _Sprites.Count; I++)
         {
             Vector3 C = _Sprites[I];
-            Vector3 SpriteDir = C - Origin;
-
-            SpriteDir = Normal;
+            Vector3 SpriteDir = Normal;
             SpriteDir.Z = 0;
             SpriteDir.Normalize();
 

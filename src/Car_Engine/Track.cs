@@ -166,14 +166,14 @@ namespace Car_Engine
 
                 Heihgt = BitConverter.ToSingle(_Data, _Start + 4);
 
-                SunPosition = new Vector3((float)BitConverter.ToSingle(_Data, _Start + 8), (float)BitConverter.ToSingle(_Data, _Start + 8 + 4), (float)BitConverter.ToSingle(_Data, _Start + 8 + 8));
+                SunPosition = new Vector3(BitConverter.ToSingle(_Data, _Start + 8), BitConverter.ToSingle(_Data, _Start + 8 + 4), BitConverter.ToSingle(_Data, _Start + 8 + 8));
 
                 SunColor = new Color((int)_Data[_Start + 8 + 12], (int)_Data[_Start + 8 + 13], (int)_Data[_Start + 8 + 14], (int)_Data[_Start + 8 + 15]);
 
-                HMapWidth = (int)BitConverter.ToInt32(_Data, _Start + 24);
-                HMapHeight = (int)BitConverter.ToInt32(_Data, _Start + 28);
+                HMapWidth = BitConverter.ToInt32(_Data, _Start + 24);
+                HMapHeight = BitConverter.ToInt32(_Data, _Start + 28);
 
-                TextureHMapK = (int)BitConverter.ToInt32(_Data, _Start + 32);
+                TextureHMapK = BitConverter.ToInt32(_Data, _Start + 32);
             }
         }
 
@@ -215,11 +215,6 @@ namespace Car_Engine
             Width = 512;
             Height = 512;
 
-
-            int TextureK = Options.TextureHMapK;
-           
-
-            int l = Width * Height;
 
             MeterInPixel = Options.MetersInPixel;
             H = Options.Heihgt;
@@ -377,8 +372,7 @@ namespace Car_Engine
 
             if (f.Exists(Path.Combine(_Folder, "Checkpoints")))
             {
-                SCheckpoint[] Data;
-                Data = Data_Helper.DataHalper.ByteArrayToStructArray<SCheckpoint>(f.ReadAllBytes(Path.Combine(_Folder, "Checkpoints")));
+                SCheckpoint[] Data = Data_Helper.DataHalper.ByteArrayToStructArray<SCheckpoint>(f.ReadAllBytes(Path.Combine(_Folder, "Checkpoints")));
                 for (int i = 0; i < Data.Length; i++)
                 {
                     Vector2 Center = Data[i].Position * 512;
@@ -386,16 +380,16 @@ namespace Car_Engine
 
                     Vector2 RightEnd = Center + new Vector2((float)Math.Cos(Data[i].Rotation - MathHelper.PiOver2), (float)Math.Sin(Data[i].Rotation - MathHelper.PiOver2)) * 8;
 
-                    Checkpoints.Add(new Checkpoint(RightEnd * (MeterInPixel), LeftEnd * (MeterInPixel)));
+                    Checkpoints.Add(new Checkpoint(RightEnd * MeterInPixel, LeftEnd * MeterInPixel));
 
                     MapObject o = new MapObject();
-                    o.X = (int)LeftEnd.X; ;
+                    o.X = (int)LeftEnd.X;
                     o.Y = (int)LeftEnd.Y;
                     o.T = (byte)i;
                     Objects[0].Add(o);
 
                     o = new MapObject();
-                    o.X = (int)RightEnd.X; ;
+                    o.X = (int)RightEnd.X;
                     o.Y = (int)RightEnd.Y;
                     o.T = (byte)i;
                     Objects[0].Add(o);
@@ -418,8 +412,7 @@ namespace Car_Engine
             float[] data = null;
             if (AndroidFileIO.DataHalperAndroid.FileExist(Path.Combine(_Folder, "HeightMap512")))
             {
-                byte[] d = null;
-                d = AndroidFileIO.DataHalperAndroid.ReadFile(Path.Combine(_Folder, "HeightMap512"));
+                byte[] d = AndroidFileIO.DataHalperAndroid.ReadFile(Path.Combine(_Folder, "HeightMap512"));
 
                 HeightDataSize = (int)(Math.Sqrt(d.Length / 4) + 0.001);
 
@@ -436,8 +429,7 @@ namespace Car_Engine
         {
              if (AndroidFileIO.DataHalperAndroid.FileExist(Path.Combine(_Folder, "MaterialMapFinal")))
             {
-                byte[] d = null;
-                d = AndroidFileIO.DataHalperAndroid.ReadFile(Path.Combine(_Folder, "MaterialMapFinal"));
+                byte[] d = AndroidFileIO.DataHalperAndroid.ReadFile(Path.Combine(_Folder, "MaterialMapFinal"));
                 
                 MaterialSize = (int)(Math.Sqrt(d.Length) + 0.001);
 
@@ -834,10 +826,8 @@ namespace Car_Engine
 
         public void CameraUpdate(Matrix _View, Matrix _Proj)
         {
-            Vector3 CameraPosition = -_View.Translation;
-
             BoundingFrustum bf = new BoundingFrustum(_View * _Proj);
-            CameraPosition = Vector3.Transform(Vector3.Zero, Matrix.Invert(_View));
+            Vector3 CameraPosition = Vector3.Transform(Vector3.Zero, Matrix.Invert(_View));
              int[] Quality = this.Quality;
              for (int i = 0, n = Quality.Length; i < n; i++)
              {  
@@ -876,7 +866,6 @@ namespace Car_Engine
 
                 {
                     BoundingBox bb = new BoundingBox(new Vector3(x - 32f * MeterInPixel, y - 32f * MeterInPixel, 0.0f), new Vector3(x + 32f * MeterInPixel, y + 32f * MeterInPixel, H));
-                    bf.Contains(bb);
                   
                     if (!bf.Intersects(bb))
                     {
@@ -1128,10 +1117,7 @@ namespace Car_Engine
         {
             this.Dispose();
 
-            string _Folder = MapFolder;
-
-            Color[]  c = null;
-            LoadMapTexture(_Folder, c);
+            LoadMapTexture(MapFolder, null);
 
             TrackVertex.UpdateVertexs(this.HeightData, this.Normals);
 

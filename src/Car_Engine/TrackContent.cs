@@ -8,14 +8,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using Car_Engine;
-
 namespace Car_Engine
 {
     //Карта
     public class TrackContent
     {
-        public Microsoft.Xna.Framework.Graphics.Texture2D MaterialTexture;
+        public Texture2D MaterialTexture;
         public BasicEffect BasicEffect;
 
         public TrackVertex TrackVertex;
@@ -26,7 +24,7 @@ namespace Car_Engine
         public TrackContent(GraphicsDevice _GraphicsDevice, ContentManager _Content, Effect _MapEffect)
         {
             MapEffect = _MapEffect;
-            MaterialTexture = _Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("MapsTextures\\Material");
+            MaterialTexture = _Content.Load<Texture2D>("MapsTextures\\Material");
             BasicEffect = new BasicEffect(_GraphicsDevice);
 
             TrackVertex = new TrackVertex(_GraphicsDevice);
@@ -77,7 +75,7 @@ namespace Car_Engine
         public int Count;
         public List<string> TracksName = new List<string>();
         public List<TrackState> TracksState = new List<TrackState>();
-        public List<Microsoft.Xna.Framework.Graphics.Texture2D> TracksPreview = new List<Microsoft.Xna.Framework.Graphics.Texture2D>();
+        public List<Texture2D> TracksPreview = new List<Texture2D>();
 
         //Создать
         public Tracks(ContentManager _Content)

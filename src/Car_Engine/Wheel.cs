@@ -225,8 +225,8 @@ namespace Car_Engine
             {
                 StayPosition = PositionWorldSuspension;
             }
-            SkidTangent = (Math.Abs(SVt) > 1) ? true : false;
-            SkidNormal = (Math.Abs(SVn) > 1) ? true : false;
+            SkidTangent = Math.Abs(SVt) > 1;
+            SkidNormal = Math.Abs(SVn) > 1;
 
             Vector3 TangentialFriction = GetProjectionOnSurface(Friction, DirectionNormal);
             Vector3 SpinVector = Vector3.Cross(-SurfaceNormal, TangentialFriction) * R / I * _Dt;
