@@ -34,7 +34,7 @@ namespace Car_Engine
         public Car(Model _CarModel, Model _WheelModel, byte[] _Data, int _CarID)
         {
             CarID = _CarID;
-            List<byte[]> Arrs = ListArrayFromArray(_Data);
+            List<byte[]> Arrs = Data_Helper.DataHalper.ListArrayFromArray(_Data);
 
             Physics = new CarPhysics(new List<Wheel>());
             Render = new CarRender(_WheelModel, Matrix.Identity, _CarModel, Matrix.Identity);
@@ -184,7 +184,7 @@ namespace Car_Engine
 
         public void Load(byte[] _Data)
         {
-            List<byte[]> Arrs = ListArrayFromArray(_Data);
+            List<byte[]> Arrs = Data_Helper.DataHalper.ListArrayFromArray(_Data);
 
             Physics = new CarPhysics(new List<Wheel>());
             Render = new CarRender(Render.WheelModel, Matrix.Identity, Render.CarModel, Matrix.Identity);
@@ -227,7 +227,7 @@ namespace Car_Engine
                 Arrs.Add(new WheelData(Physics.Elements[i]).Save());
             }
 
-            return ArrayFromListArray(Arrs);
+            return Data_Helper.DataHalper.ArrayFromListArray(Arrs);
         }
 
         public void CloneWheelsSide()
@@ -257,76 +257,6 @@ namespace Car_Engine
             BoundingBox Box = new BoundingBox(Physics.Position - new Vector3(3), Physics.Position + new Vector3(3));
 
             OnScreen = _CameraFrustum.Intersects(Box);
-        }
-
-        private static byte[] ArrayFromListArray(List<byte[]> _List)
-        {
-            int CountAll = 0;
-
-            for (int i = 0; i < _List.Count; i++)
-            {
-                CountAll += 4;
-                CountAll += _List[i].Length;
-            }
-
-            if (CountAll == 0)
-            {
-                return null;
-            }
-
-            byte[] Bytes = new byte[CountAll];
-
-            int Current = 0;
-
-            for (int i = 0; i < _List.Count; i++)
-            {
-                IntToByteArray(Bytes, _List[i].Length, Current);
-                Current += 4;
-
-                System.Buffer.BlockCopy(_List[i], 0, Bytes, Current, _List[i].Length);
-                Current += _List[i].Length;
-            }
-
-            return Bytes;
-        }
-
-        private static List<byte[]> ListArrayFromArray(byte[] _Data)
-        {
-            List<byte[]> Arrs = new List<byte[]>();
-
-            int Curr = 0;
-
-            while (Curr < _Data.Length)
-            {
-                int Len = BitConverter.ToInt32(_Data, Curr);
-                Curr += 4;
-                Arrs.Add(GetArrayFromArray(_Data, Curr, Len));
-                Curr += Len;
-            }
-
-            return Arrs;
-        }
-
-        private static byte[] GetArrayFromArray(byte[] _B, int _Start, int _Count)
-        {
-            byte[] RB = new byte[_Count];
-
-            for (int i = 0; i < _Count; i++)
-            {
-                RB[i] = _B[_Start + i];
-            }
-
-            return RB;
-        }
-
-        private static void IntToByteArray(byte[] _B, int _I, int _Start)
-        {
-            byte[] bytes = BitConverter.GetBytes(_I);
-
-            for (int i = 0; i < 4; i++)
-            {
-                _B[_Start + i] = bytes[i];
-            }
         }
     }
 }

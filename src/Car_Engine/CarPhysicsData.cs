@@ -37,12 +37,12 @@ namespace Car_Engine
 
         public byte[] Save()
         {
-            return StructManager.StructToArray(this);
+            return Data_Helper.DataHalper.StructToArray(this);
         }
 
         public static CarPhysicsData Load(byte[] _Data)
         {
-            return (CarPhysicsData)StructManager.ArrayToStruct(_Data, typeof(CarPhysicsData));
+            return (CarPhysicsData)Data_Helper.DataHalper.ArrayToStruct(_Data, typeof(CarPhysicsData));
         }
     }
 }

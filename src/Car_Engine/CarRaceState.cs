@@ -257,23 +257,8 @@ namespace Car_Engine
             }
             for (int i = 0; i < ReplayStateCount; i++)
             {
-                CarStates[i] = (CarUpdateState)ArrayToStruct(_Data, i * StructSize + StartPos, StructSize, typeof(CarUpdateState));
+                CarStates[i] = (CarUpdateState)Data_Helper.DataHalper.ArrayToStruct(_Data, i * StructSize + StartPos, StructSize, typeof(CarUpdateState));
             }
-        }
-
-        private static object ArrayToStruct(byte[] _Data, int _Start, int _Count, Type _Type)
-        {
-         
-            object objStruct = new object();
-            int N = _Count;
-            IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(N);
-
-            System.Runtime.InteropServices.Marshal.Copy(_Data, _Start, ptr, N);
-            objStruct = System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, _Type);
-
-            // Free HGlobal
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
-            return objStruct;
         }
 
         ~CarRaceState()

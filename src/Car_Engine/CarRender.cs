@@ -22,12 +22,12 @@ public struct CarRenderData
 
     public byte[] Save()
     {
-        return StructManager.StructToArray(this);
+        return Data_Helper.DataHalper.StructToArray(this);
     }
 
     public static CarRenderData Load(byte[] _Data)
     {
-        return (CarRenderData)StructManager.ArrayToStruct(_Data, typeof(CarRenderData));
+        return (CarRenderData)Data_Helper.DataHalper.ArrayToStruct(_Data, typeof(CarRenderData));
     }
 }
 

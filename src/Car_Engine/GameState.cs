@@ -64,7 +64,7 @@ namespace Car_Engine
             _Path = System.IO.Path.Combine(_Path, "game.rgg");
             if (System.IO.File.Exists(_Path))
             {
-                List<byte[]> _ListData = ListArrayFromArray(System.IO.File.ReadAllBytes(_Path));
+                List<byte[]> _ListData = Data_Helper.DataHalper.ListArrayFromArray(System.IO.File.ReadAllBytes(_Path));
 
                 Money = BitConverter.ToInt32(_ListData[0], 0);
                 MapOpen.AddRange(_ListData[1]);
@@ -72,7 +72,7 @@ namespace Car_Engine
                 int MapTimesCount = BitConverter.ToInt32(_ListData[2], 0);
                 for (int i = 0; i < MapTimesCount; i++)
                 {
-                    MapTimes.Add((MapTime)StructManager.ArrayToStruct(_ListData[3 + i], typeof(MapTime)));
+                    MapTimes.Add((MapTime)Data_Helper.DataHalper.ArrayToStruct(_ListData[3 + i], typeof(MapTime)));
                 }
                 CarOpen.Clear();
                 CarOpen.AddRange(_ListData[3 + MapTimesCount]);
@@ -95,78 +95,12 @@ namespace Car_Engine
             _ListData.Add(BitConverter.GetBytes(MapTimes.Count));
             for (int i = 0; i < MapTimes.Count; i++)
             {
-                _ListData.Add(StructManager.StructToArray(MapTimes[i]));
+                _ListData.Add(Data_Helper.DataHalper.StructToArray(MapTimes[i]));
             }
             _ListData.Add(CarOpen.ToArray());
             _ListData.Add(BitConverter.GetBytes(ChallengeOpen));
 
-            System.IO.File.WriteAllBytes(_Path, ArrayFromListArray(_ListData));
-        }
-
-
-
-
-
-
-        //Array to byte[] and back----------------------------------------------------------------------------
-        private static byte[] ArrayFromListArray(List<byte[]> _List)
-        {
-            int Res = 0;
-            for (int i = 0; i < _List.Count; i++)
-            {
-                Res += 4;
-                Res += _List[i].Length;
-            }
-            if (Res == 0)
-            {
-                return null;
-            }
-
-            byte[] Result = new byte[Res];
-
-            int n = 0;
-            for (int i = 0; i < _List.Count; i++)
-            {
-                IntToByteArray(Result, _List[i].Length, n);
-                n += 4;
-                System.Buffer.BlockCopy(_List[i], 0, Result, n, _List[i].Length);
-                n += _List[i].Length;
-            }
-            return Result;
-        }
-
-        private static List<byte[]> ListArrayFromArray(byte[] _Data)
-        {
-            List<byte[]> _List = new List<byte[]>();
-
-            int i = 0;
-            while (i < _Data.Length)
-            {
-                int Length = BitConverter.ToInt32(_Data, i);
-                i += 4;
-                _List.Add(GetArrayFromArray(_Data, i, Length));
-                i += Length;
-            }
-            return _List;
-        }
-        private static byte[] GetArrayFromArray(byte[] _B, int _Start, int _Count)
-        {
-            byte[] Result = new byte[_Count];
-
-            for (int i = 0; i < _Count; i++)
-            {
-                Result[i] = _B[_Start + i];
-            }
-            return Result;
-        }
-
-        private static void IntToByteArray(byte[] _B, int _I, int _Start)
-        {
-            byte[] _Int = System.BitConverter.GetBytes(_I);
-            for (int i = 0; i < 4; i++)
-            {
-                _B[_Start + i] = _Int[i];
-            }
+            System.IO.File.WriteAllBytes(_Path, Data_Helper.DataHalper.ArrayFromListArray(_ListData));
         }
     }
 }

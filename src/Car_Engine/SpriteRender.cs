@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using System.Runtime.InteropServices;
 
 namespace Car_Engine
 {
@@ -319,40 +318,5 @@ public class SpriteRender
     private BasicEffect BasicEffect;
     private List <Texture2D> MapObjectsTextures = new List <Texture2D>();
     private Options Options; 
-}
-
-static public class StructManager
-{
-    static public byte[] StructToArray(object _Struct)
-    {
-        int Size = Marshal.SizeOf(_Struct);
-
-        byte[] Arr = new byte[Size];
-        IntPtr Ptr = Marshal.AllocHGlobal(Size);
-
-        Marshal.StructureToPtr(_Struct, Ptr, false);
-        Marshal.Copy(Ptr, Arr, 0, Size);
-        Marshal.FreeHGlobal(Ptr);
-
-        return Arr;
-    }
-
-    static public object ArrayToStruct(Byte[] _Data, Type _Type)
-    {
-        return ArrayToStruct(_Data, 0, _Data.Length, _Type);
-    }
-    static public object ArrayToStruct(Byte[] _Data, int _Start, int _Count, Type _Type)
-    {
-        object Obj = new object();
-        int Size = _Count;
-        IntPtr Ptr = Marshal.AllocHGlobal(Size);
-
-        Marshal.Copy(_Data, _Start, Ptr, Size);
-
-        Obj = Marshal.PtrToStructure(Ptr, _Type);
-        Marshal.FreeHGlobal(Ptr);
-        return Obj;
-    }
-
 }
 };

@@ -94,13 +94,13 @@ namespace Car_Engine
         //Сохранить
         public byte[] Save()
         {
-            return StructManager.StructToArray(this);
+            return Data_Helper.DataHalper.StructToArray(this);
         }
 
         //Загрузить
         public static WheelData Load(byte[] _Data)
         {
-            return (WheelData)StructManager.ArrayToStruct(_Data, typeof(WheelData));
+            return (WheelData)Data_Helper.DataHalper.ArrayToStruct(_Data, typeof(WheelData));
         }
     }
 }
