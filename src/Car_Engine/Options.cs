@@ -53,26 +53,6 @@ namespace Car_Engine
         {
             string _Path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             _Path = System.IO.Path.Combine(_Path, "options" + OptionsVersion + ".rgo");
-            OptionsData op = new OptionsData();
-            op.TrackQualityLavel = TrackQualityLavel;
-            op.DrawWheelsTrace = DrawWheelsTrace;
-            op.MapObjects = MapObjects;
-            op.Particals = Particles;
-            op.Reflections = Reflections;
-            op.ReflectionsCars = ReflectionsCars;
-            op.ReflectionsTrack = ReflectionsTrack;
-            op.ReflectionsBigScreen = ReflectionsBigScreen;
-            op.MapTexturing = MapTexturing;
-            op.TractionControl = TractionControl;
-            op.Accelerometer = Accelerometer;
-            op.WheelOrder = WheelOrder;
-            op.WheelMultipler = WheelMultipler;
-            op.ContolMetod = ContolMetod;
-            op.DrawMiniMap = DrawMiniMap;
-            op.DrawCarInfo = DrawCarInfo;
-            op.DrawCarControls = DrawCarControls;
-            op.DrawMenuButtons = DrawMenuButtons;
-
             Data_Helper.ParamFile _ParamFile = new Data_Helper.ParamFile(_Path);
 
             foreach (FieldInfo _Field in this.GetType().GetFields())
@@ -80,27 +60,6 @@ namespace Car_Engine
                 _ParamFile.AddParam(_Field.Name, _Field.GetValue(this));
             }
             _ParamFile.Save();
-        }
-        private struct OptionsData
-        {
-           public int TrackQualityLavel;
-           public bool DrawWheelsTrace;
-           public bool MapObjects;
-           public bool Particals;
-           public bool Reflections;
-           public bool ReflectionsTrack;
-           public bool ReflectionsCars;
-           public bool ReflectionsBigScreen;
-           public bool MapTexturing;
-           public bool TractionControl;
-           public bool Accelerometer;
-           public float WheelOrder;
-           public float WheelMultipler;
-           public bool DrawMiniMap;
-           public bool DrawCarInfo;
-           public bool DrawCarControls;
-           public bool DrawMenuButtons;
-           public int ContolMetod;
         }
     }
 }
