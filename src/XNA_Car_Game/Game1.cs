@@ -155,7 +155,7 @@ namespace XNA_Car_Game
             MenuOptions.CreateMainMenu();
         }
 
-        private void CreateRerfomanceTestMode()
+        private void CreatePerformanceTestMode()
         {
             AdsManager.Hidebanner();
             var pt = new PerformanceTest(Engine, Gui);
@@ -236,7 +236,7 @@ namespace XNA_Car_Game
             CurrentGameMode = otm;
             otm.BackEvent += (_O, _E) => CreateMainMenuMode();
             otm.ControlsEvent += (_O, _E) => CreateOptionsControlsMenu();
-            otm.AutomaticPerfomaceEvent += (_O, _E) => CreateRerfomanceTestMode();
+            otm.AutomaticPerfomaceEvent += (_O, _E) => CreatePerformanceTestMode();
         }
 
         private void CreateOptionsControlsMenu()
@@ -258,7 +258,7 @@ namespace XNA_Car_Game
         {
             Activity2 = Game.Activity;
             AndroidFileIO.DataHalperAndroid.Activity = Game.Activity;
-            Activated += new EventHandler<EventArgs>(Activate);
+            Activated += Activate;
 
             spriteBatch = new SpriteBatch(GraphicsDevice);
             spriteFont = Content.Load<SpriteFont>("spriteFont1");
@@ -271,7 +271,7 @@ namespace XNA_Car_Game
             LoadGui();
 
             if (!Engine.Options.Load())
-                CreateRerfomanceTestMode();
+                CreatePerformanceTestMode();
             else
                 CreateMainMenuMode();
 
@@ -513,7 +513,7 @@ namespace XNA_Car_Game
 
                 if (Online.OnlineModEnable)
                 {
-                    var ht = new HTTPClient(ServerUrl + "Challenge" + SelectChallenge + "/AddReplay/", Buffer);
+                    new HTTPClient(ServerUrl + "Challenge" + SelectChallenge + "/AddReplay/", Buffer);
                 }
             }
             if (RaceMod == 2)

@@ -94,20 +94,20 @@ namespace XNA_Car_Game
             }
         }
 
-        private void ReadFully(Stream input, byte[] _OtArray, out int _Lenght)
+        private void ReadFully(Stream input, byte[] _OutArray, out int _Lenght)
         {
             int readlen;
-            int сounter=0;
-            while ((readlen = input.Read(_OtArray, сounter, _OtArray.Length - сounter)) > 0)
+            int counter=0;
+            while ((readlen = input.Read(_OutArray, counter, _OutArray.Length - counter)) > 0)
             {
-                сounter += readlen;
-                if (_OtArray.Length - сounter <= 0)
+                counter += readlen;
+                if (_OutArray.Length - counter <= 0)
                 {
                     _Lenght = -1;
                     return;
                 }
             }
-            _Lenght = сounter;
+            _Lenght = counter;
         }
     }
 }

@@ -1547,7 +1547,7 @@ namespace XNA_Car_Game
             b.Resizer.Resizeble = false;
             b.Mover.Moveble = false;
             b.Text = "Height";
-            b.ClickLeftEvent += SetHeight;
+            b.ClickLeftEvent += SetHigh;
             back.Add(b);
 
             b = new Button();
@@ -1604,7 +1604,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.TrackQualityLavel == 1;
-            checkbox.CheckedChangeEvent += CBTQH;
+            checkbox.CheckedChangeEvent += TrackQualityHighChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1617,7 +1617,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.TrackQualityLavel == 2;
-            checkbox.CheckedChangeEvent += CBTQM;
+            checkbox.CheckedChangeEvent += TrackQualityMediumChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1630,7 +1630,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.TrackQualityLavel == 4;
-            checkbox.CheckedChangeEvent += CBTQL;
+            checkbox.CheckedChangeEvent += TrackQualityLowChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1652,7 +1652,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.Reflections;
-            checkbox.CheckedChangeEvent += CBR;
+            checkbox.CheckedChangeEvent += ReflectionsChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1721,7 +1721,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.MapTexturing;
-            checkbox.CheckedChangeEvent += CBMT;
+            checkbox.CheckedChangeEvent += MapTexturingChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1734,7 +1734,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.DrawWheelsTrace;
-            checkbox.CheckedChangeEvent+=CBWT;
+            checkbox.CheckedChangeEvent+=WheelsTraceChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1747,7 +1747,7 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.MapObjects;
-            checkbox.CheckedChangeEvent += CBDT;
+            checkbox.CheckedChangeEvent += MapObjectsChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1760,24 +1760,24 @@ namespace XNA_Car_Game
             checkbox.Rectangle.Width.Units = GUIValueUnits.Pixel;
             checkbox.Rectangle.Height.Units = GUIValueUnits.Pixel;
             checkbox.Checked = Engine.Options.Particles;
-            checkbox.CheckedChangeEvent += CBDS;
+            checkbox.CheckedChangeEvent += ParticlesChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
             Game.MenuState = 5;
         }
 
-        void CBR(CheckBox _CB,bool _C)
+        void ReflectionsChange(CheckBox _CB,bool _C)
         {
             Engine.Options.Reflections = _C;
         }
 
-        void CBMT(CheckBox _CB, bool _C)
+        void MapTexturingChange(CheckBox _CB, bool _C)
         {
             Engine.Options.MapTexturing = _C;
         }
 
-        void CBTQH(CheckBox _CB, bool _C)
+        void TrackQualityHighChange(CheckBox _CB, bool _C)
         {
             if (_C)
             {
@@ -1787,7 +1787,7 @@ namespace XNA_Car_Game
             CreateOptionsGraphycsMenu();
         }
 
-        void CBTQM(CheckBox _CB, bool _C)
+        void TrackQualityMediumChange(CheckBox _CB, bool _C)
         {
             if (_C)
             {
@@ -1797,7 +1797,7 @@ namespace XNA_Car_Game
             CreateOptionsGraphycsMenu();
         }
 
-        void CBTQL(CheckBox _CB, bool _C)
+        void TrackQualityLowChange(CheckBox _CB, bool _C)
         {
             if (_C)
             {
@@ -1807,17 +1807,17 @@ namespace XNA_Car_Game
             CreateOptionsGraphycsMenu();
         }
 
-        void CBWT(CheckBox _CB, bool _C)
+        void WheelsTraceChange(CheckBox _CB, bool _C)
         {
             Engine.Options.DrawWheelsTrace = _C;
         }
 
-        void CBDT(CheckBox _CB, bool _C)
+        void MapObjectsChange(CheckBox _CB, bool _C)
         {
             Engine.Options.MapObjects = _C;
         }
 
-        void CBDS(CheckBox _CB, bool _C)
+        void ParticlesChange(CheckBox _CB, bool _C)
         {
             Engine.Options.Particles = _C;
         }
@@ -1844,7 +1844,7 @@ namespace XNA_Car_Game
             CreateOptionsGraphycsMenu();
         }
 
-        void SetHeight(GUIElement _Element)
+        void SetHigh(GUIElement _Element)
         {
             Engine.Options.TrackQualityLavel = 1;
             Engine.Options.MapObjects = true;
@@ -1926,7 +1926,7 @@ namespace XNA_Car_Game
             checkbox.Text = "Draw minimap      ";
             checkbox.Rectangle.Position = new Vector2(10.0f / 100, 10.0f / 100);
             checkbox.Checked = Engine.Options.DrawMiniMap;
-            checkbox.CheckedChangeEvent += CBDMM;
+            checkbox.CheckedChangeEvent += MiniMapChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1934,7 +1934,7 @@ namespace XNA_Car_Game
             checkbox.Text = "Draw car controls ";
             checkbox.Rectangle.Position = new Vector2(10.0f / 100, 20.0f / 100);
             checkbox.Checked = Engine.Options.DrawCarControls;
-            checkbox.CheckedChangeEvent += CBDCC;
+            checkbox.CheckedChangeEvent += CarControlsChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -1942,29 +1942,29 @@ namespace XNA_Car_Game
             checkbox.Text = "Draw menu buttons ";
             checkbox.Rectangle.Position = new Vector2(10.0f / 100, 30.0f / 100);
             checkbox.Checked = Engine.Options.DrawMenuButtons;
-            checkbox.CheckedChangeEvent += CBDMB;
+            checkbox.CheckedChangeEvent += MenuButtonsChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
             Game.MenuState = 5;
         }
 
-        void CBDMM(CheckBox _CB, bool _C)
+        void MiniMapChange(CheckBox _CB, bool _C)
         {
             Engine.Options.DrawMiniMap = _C;
         }
 
-        void CBDCI(CheckBox _CB, bool _C)
+        void CarInfoChange(CheckBox _CB, bool _C)
         {
             Engine.Options.DrawCarInfo = _C;
         }
 
-        void CBDCC(CheckBox _CB, bool _C)
+        void CarControlsChange(CheckBox _CB, bool _C)
         {
             Engine.Options.DrawCarControls = _C;
         }
 
-        void CBDMB(CheckBox _CB, bool _C)
+        void MenuButtonsChange(CheckBox _CB, bool _C)
         {
             Engine.Options.DrawMenuButtons = _C;
         }
@@ -2049,7 +2049,7 @@ namespace XNA_Car_Game
             checkbox.Text = "Accelerometer     ";
             checkbox.Rectangle.Position = new Vector2(10.0f / 100, 10.0f / 100);
             checkbox.Checked=Engine.Options.Accelerometer;
-            checkbox.CheckedChangeEvent+=CBA;
+            checkbox.CheckedChangeEvent+=AccelerometerChange;
             checkbox.Mover.Moveble = false;
             back.Add(checkbox);
 
@@ -2248,7 +2248,7 @@ namespace XNA_Car_Game
             Game.MenuState = 5;
         }
 
-        void CBA(CheckBox _CB, bool _C)
+        void AccelerometerChange(CheckBox _CB, bool _C)
         {
             Engine.Options.Accelerometer = _C;
         }

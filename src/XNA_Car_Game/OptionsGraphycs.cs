@@ -153,7 +153,7 @@ namespace XNA_Car_Game
             Engine.Options.Save();
         }
 
-        void SetHeight(GUIElement _E)
+        void SetHigh(GUIElement _E)
         {
                 Engine.Options.TrackQualityLavel = 1;
                 Engine.Options.DrawWheelsTrace = false;

@@ -218,7 +218,6 @@ namespace XNA_Car_Game
                 button.Rectangle.X.Type = GUIValueTypes.Center;
                 button.Rectangle.Y.Type = GUIValueTypes.Center;
                 button.VisiblePhysicalEnable = false;
-                button.VisiblePhysicalEnable = false;
                 button.ClickLeftEvent += (GUIElement _E) =>
                     {
                         Engine.Options.Save();

@@ -37,20 +37,19 @@ namespace XNA_Car_Game
             };
             GUI.MainElement.Add(ExitButton);
 
-            GUI.ScrollBar RelaySpeedSB = new GUI.ScrollBar();
-            RelaySpeedSB.Rectangle.Position = new Microsoft.Xna.Framework.Vector2(0.95f, 0.1236f);
-            RelaySpeedSB.Rectangle.Size = new Microsoft.Xna.Framework.Vector2(0.05f,0.8764f);
-            RelaySpeedSB.ValueChangeEvent += ReplaySpeedChange;
-            RelaySpeedSB.Mover.Moveble = false;
-            RelaySpeedSB.Resizer.Resizeble = false;
-            GUI.MainElement.Add(RelaySpeedSB);
+            GUI.ScrollBar ReplaySpeedSB = new GUI.ScrollBar();
+            ReplaySpeedSB.Rectangle.Position = new Microsoft.Xna.Framework.Vector2(0.95f, 0.1236f);
+            ReplaySpeedSB.Rectangle.Size = new Microsoft.Xna.Framework.Vector2(0.05f,0.8764f);
+            ReplaySpeedSB.ValueChangeEvent += ReplaySpeedChange;
+            ReplaySpeedSB.Mover.Moveble = false;
+            ReplaySpeedSB.Resizer.Resizeble = false;
+            GUI.MainElement.Add(ReplaySpeedSB);
 
-            GUI.Lable ReplaySpeedL = new GUI.Lable();
-            ReplaySpeedL.Rectangle.X.Type = global::GUI.GUIValueTypes.BeforeStart;
-            ReplaySpeedL.Rectangle.Y.Type = global::GUI.GUIValueTypes.BeforeEnd;
-            ReplaySpeedL.Rectangle.StickHorizontal = RelaySpeedSB;
-            GUI.MainElement.Add(ReplaySpeedL);
-            ReplaySpeedLable = ReplaySpeedL;
+            ReplaySpeedLable = new GUI.Lable();
+            ReplaySpeedLable.Rectangle.X.Type = global::GUI.GUIValueTypes.BeforeStart;
+            ReplaySpeedLable.Rectangle.Y.Type = global::GUI.GUIValueTypes.BeforeEnd;
+            ReplaySpeedLable.Rectangle.StickHorizontal = ReplaySpeedSB;
+            GUI.MainElement.Add(ReplaySpeedLable);
         }
         private void ReplaySpeedChange(GUI.ScrollBar _SB, float _Value)
         {
