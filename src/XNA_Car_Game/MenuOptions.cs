@@ -115,15 +115,15 @@ namespace XNA_Car_Game
             Button button;
 
             int i = 0;
-            int t = 7;
+            int Columns = 7;
 
-            for (int j = 4, a = 1; a < j; a++)
+            for (int Rows = 4, Row = 1; Row < Rows; Row++)
             {
-                for (int f = 0; f < t; f++)
+                for (int Column = 0; Column < Columns; Column++)
                 {
                     button = new Button();
-                    button.Rectangle.Position = new Vector2(1.0f / (4 * t) + ((float)f / t), 1.0f / (3 * j) + ((float)a / j));
-                    button.Rectangle.Size = new Vector2(1.0f / (2 * t), 1.0f / (2 * (j + 1)));
+                    button.Rectangle.Position = new Vector2(1.0f / (4 * Columns) + ((float)Column / Columns), 1.0f / (3 * Rows) + ((float)Row / Rows));
+                    button.Rectangle.Size = new Vector2(1.0f / (2 * Columns), 1.0f / (2 * (Rows + 1)));
                     button.Resizer.Resizeble = false;
                     button.Mover.Moveble = false;
 
@@ -241,7 +241,6 @@ namespace XNA_Car_Game
             Image rectangle = new Image();
             Lable lable = new Lable();
 
-            rectangle = new Image();
             rectangle.Texture = Game.Pixel;
             rectangle.Color = new Color(0, 0, 0, 201);
             rectangle.Rectangle.Size = new Vector2(1.0f / 4, scrennheight - 1.0f / 4 * scrennwidth);
@@ -589,7 +588,6 @@ namespace XNA_Car_Game
             Button button = new Button();
             Image rectangle = new Image();
 
-            rectangle = new Image();
             rectangle.Texture = Game.Pixel;
             rectangle.Color = new Color(0, 0, 0, 201);
             rectangle.Rectangle.Size = new Vector2(1.0f / 4, 1.0f);
@@ -706,7 +704,6 @@ namespace XNA_Car_Game
             Lable lable;
             Image rectangle = new Image();
 
-            rectangle = new Image();
             rectangle.Texture = Game.Pixel;
             rectangle.Color = new Color(0, 0, 0, 201);
             rectangle.Rectangle.Size = new Vector2(1.0f / 4, 1.0f);
